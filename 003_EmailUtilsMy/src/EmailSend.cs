@@ -1,0 +1,173 @@
+using System;
+
+using Higuchi.Net;
+using Higuchi.Mail;
+using Higuchi.Net.Smtp;
+
+namespace EmailUtilsMy
+{
+    public class EmailSend
+    {
+        private EmailSend() { }
+
+        private static EmailSend instance;
+        private DestinationEmailInfo destinationEmailInfo;
+
+        public static EmailSend Instance
+        {
+            get
+            {
+                if (null == instance)
+                {
+                    instance = new EmailSend();
+                }
+                return instance;
+            }
+        }
+
+        public bool sendEmail(Byte[] data) {
+
+            EmailSend.Instance.sendEmail(destinationEmailInfo, data);
+
+            return true;
+        }
+
+        public bool sendTestEmail(DestinationEmailInfo destinationEmailInfo) {
+            SmtpClient smtpClient = setSmtpClient(destinationEmailInfo);
+            SmtpMessage mailMessage = setSmtpMessage(destinationEmailInfo);
+
+            mailMessage.Subject += " - test email";
+
+            return sendEmail3(mailMessage, smtpClient, 0);
+        }
+
+        public bool sendEmail(DestinationEmailInfo destinationEmailInfo, Byte[] data)
+        {
+            SmtpClient smtpClient = setSmtpClient(destinationEmailInfo);
+            SmtpMessage mailMessage = setSmtpMessage(destinationEmailInfo);
+
+            addContentToMessage(mailMessage, data);
+
+            return sendEmail3(mailMessage, smtpClient, 0);
+        }
+        
+        private SmtpClient setSmtpClient(DestinationEmailInfo destinationEmailInfo) {
+            var AuthMode = SmtpAuthenticateMode.Login;
+            var smtpClient = new Higuchi.Net.Smtp.SmtpClient();
+            smtpClient.ServerName = destinationEmailInfo.SmtpServer;
+            smtpClient.Port = destinationEmailInfo.Port;
+            smtpClient.Ssl = false;
+            smtpClient.UserName = destinationEmailInfo.Login;
+            smtpClient.Password = destinationEmailInfo.Password;
+            smtpClient.AuthenticateMode = AuthMode;
+
+            return smtpClient;
+        }
+
+        private SmtpMessage setSmtpMessage(DestinationEmailInfo destinationEmailInfo) {
+
+            SmtpMessage mailMessage = new SmtpMessage();
+            mailMessage.Subject = destinationEmailInfo.MsgSubject;
+            mailMessage.BodyText = destinationEmailInfo.MsgBody;
+            mailMessage.From = destinationEmailInfo.SenderMA.Value;
+            mailMessage.To.Add(destinationEmailInfo.RecipientMA);
+            return mailMessage;
+        }
+
+        private void addContentToMessage(SmtpMessage smtpMessage, Byte[] data)
+        {
+            SmtpContent content = new SmtpContent();
+
+            content.FileName = "odecty_" + string.Format("{0:dd_MM_yyyy_HH}", DateTime.Now) + ".zip";
+
+            content.LoadData(data);
+
+            smtpMessage.Contents.Add(content);
+        }
+
+        private bool sendEmail3(SmtpMessage sm, SmtpClient sc, int currentRecursionDepth)
+        {
+            try
+            {
+                var result = sc.SendMail(sm);
+                return result.SendSuccessful;
+            }
+            catch (Exception exc)
+            {
+                if (currentRecursionDepth < 3)
+                {
+                    return sendEmail3(sm, sc, currentRecursionDepth += 1);
+                }
+                else
+                {
+                    return false;
+                }
+            }
+        }
+
+        public static bool setSenderEmailAddress(DestinationEmailInfo destinationEmailInfo, String emailAddress)
+        {
+            try {
+                Higuchi.Net.Mail.MailAddress ma = new Higuchi.Net.Mail.MailAddress(emailAddress);
+                destinationEmailInfo.SenderMA = ma;
+                return true;
+            }
+            catch(Exception exc)
+            {
+                destinationEmailInfo.SenderMA = null;
+                return false;
+            }
+        }
+
+        public static bool setRecipientEmailAddress(DestinationEmailInfo destinationEmailInfo, String emailAddress)
+        {
+            try
+            {
+                Higuchi.Net.Mail.MailAddress ma = new Higuchi.Net.Mail.MailAddress(emailAddress);
+                destinationEmailInfo.RecipientMA = ma;
+                return true;
+            }
+            catch (Exception exc)
+            {
+                destinationEmailInfo.RecipientMA = null;
+                return false;
+            }
+        }
+
+        public static Higuchi.Net.Mail.MailAddress testValidEmailAddress(
+            DestinationEmailInfo destinationEmailInfo, String emailAddress)
+        {
+            try
+            {
+                Higuchi.Net.Mail.MailAddress ma = new Higuchi.Net.Mail.MailAddress(emailAddress);
+                return ma;
+            }
+            catch (Exception exc)
+            {
+            }
+            return null;
+        }
+
+        public static bool testValidEmailAddress(String emailAddress)
+        {
+            try {
+                new Higuchi.Net.Mail.MailAddress(emailAddress);
+                return true;
+            } catch (Exception exc) {
+            }
+            return false;
+        }
+
+        public static String getSenderEmailAddressValue(DestinationEmailInfo destinationEmailInfo)
+        {
+            if (destinationEmailInfo.SenderMA == null) return null;
+            return destinationEmailInfo.SenderMA.Value;
+        }
+
+        public static String getRecipientEmailAddressValue(DestinationEmailInfo destinationEmailInfo)
+        {
+            if (destinationEmailInfo.RecipientMA == null) return null;
+            return destinationEmailInfo.RecipientMA.Value;
+        }
+    }
+}
