@@ -10,7 +10,7 @@ using System.Windows.Forms;
 using app_manageML.utils;
 using properties = storageUtils.Properties;
 using app_manageML.controlContext;
-using app_manageML.conversion_lib;
+using AppContext = app_manageML.controlContext.AppContext;
 using app_manageML.dataAndGUI;
 
 using Microsoft.Win32;

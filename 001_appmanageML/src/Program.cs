@@ -1,4 +1,3 @@
-using AppContext;
 using app_manageML.controlContext;
 using app_manageML.dataAndGUI;
 using AppProperties_Lib;

@@ -17,7 +17,6 @@ using System.Reflection;
 using EmailUtilsMy;
 using System.Globalization;
 using Microsoft.VisualBasic;
-using AppContext;
 using System.Linq;
 namespace app_manageML.controlContext
 {
@@ -60,7 +59,7 @@ namespace app_manageML.controlContext
 
         Hashtable deviIdAddrHT;
 
-        FileSaveInfo fileSaveInfo;
+        AppContext.FileSaveInfo fileSaveInfo;
 
         public static AppControl InstanceAC 
         {
@@ -78,7 +77,7 @@ namespace app_manageML.controlContext
         private AppControl()
         {
             deviIdAddrHT = new Hashtable();
-            fileSaveInfo = new FileSaveInfo();
+            fileSaveInfo = new AppContext.FileSaveInfo();
             fileSaveInfo.init();
             setCurrentWorkingDirectory();
             propertiesCrap();
@@ -889,7 +888,7 @@ namespace app_manageML.controlContext
 
         
 
-        public FileSaveInfo FileSaveInfo { get { return fileSaveInfo; } }
+        public AppContext.FileSaveInfo FileSaveInfo { get { return fileSaveInfo; } }
 
         public void saveEditEmailInfoForm(string loginName, string password, string smtp, string emailAddrFrom, string emailAddrTo, string port, string msgSubject, 
             string msgBody, string msgFileName)

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using storageUtils;
 using app_manageML.controlContext;
+using AppContext = app_manageML.controlContext.AppContext;
 
 namespace app_manageML.dataAndGUI
 {

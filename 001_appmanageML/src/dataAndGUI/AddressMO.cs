@@ -12,6 +12,7 @@ using Newtonsoft;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using app_manageML.controlContext;
+using AppContext = app_manageML.controlContext.AppContext;
 using storageUtils.Properties;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;

@@ -5,6 +5,7 @@ using storageUtils;
 using storageUtils.Properties;
 using System.Drawing;
 using app_manageML.controlContext;
+using AppContext = app_manageML.controlContext.AppContext;
 
 namespace app_manageML.dataAndGUI
 {

@@ -12,10 +12,10 @@ using System.Xml;
 using SecurityLib_AES;
 
 using app_manageML.dataAndGUI;
-using app_manageML.dataSend;
 using app_manageML.measuredDataProcess;
 
 using app_manageML.controlContext;
+using AppContext = app_manageML.controlContext.AppContext;
 
 using app_manageML.utils;
 

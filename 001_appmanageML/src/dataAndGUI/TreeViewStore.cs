@@ -5,6 +5,7 @@ using System.Xml;
 using System.Windows.Forms;
 using storageUtils;
 using app_manageML.controlContext;
+using AppContext = app_manageML.controlContext.AppContext;
 using EmailUtilsMy;
 
 namespace app_manageML.dataAndGUI

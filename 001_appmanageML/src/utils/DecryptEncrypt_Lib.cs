@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using SecurityLib_AES;
 using app_manageML.controlContext;
+using AppContext = app_manageML.controlContext.AppContext;
 using storageUtils.Properties;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
