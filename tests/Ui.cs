@@ -49,7 +49,7 @@ static class Ui
             Messages.Clear();
             answers.Clear();
             foreach (var a in script) answers.Enqueue(a);
-            var handled = new HashSet<Form>();
+            var handled = new Dictionary<Form, DateTime>();
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
@@ -57,12 +57,22 @@ static class Ui
                 foreach (Form f in Application.OpenForms) open.Add(f);
                 foreach (Form f in open)
                 {
-                    if (!f.Modal || !f.Visible || handled.Contains(f)) continue;
-                    handled.Add(f);
+                    if (!f.Modal || !f.Visible) continue;
+                    if (handled.ContainsKey(f))
+                    {
+                        // an answer that did not close its dialog must not hang the test run
+                        if (DateTime.Now - handled[f] > TimeSpan.FromSeconds(5)) { Messages.Add("DIALOG '" + f.Text + "' STUCK"); handled[f] = DateTime.MaxValue; f.DialogResult = DialogResult.Cancel; }
+                        continue;
+                    }
+                    handled[f] = DateTime.Now;
                     var field = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                     if (field != null) Messages.Add((string)field.GetValue(f));
-                    if (answers.Count > 0) answers.Dequeue()(f);
-                    else { Messages.Add("UNEXPECTED DIALOG: " + f.Text); f.DialogResult = DialogResult.Cancel; }
+                    try
+                    {
+                        if (answers.Count > 0) answers.Dequeue()(f);
+                        else throw new Exception("unexpected");
+                    }
+                    catch (Exception ex) { Messages.Add("DIALOG '" + f.Text + "' NOT ANSWERED: " + ex.Message); f.DialogResult = DialogResult.Cancel; }
                 }
             };
             timer.Start();
@@ -71,7 +81,7 @@ static class Ui
             finally { timer.Stop(); timer.Dispose(); done.Set(); }
         });
         if (!done.Wait(TimeSpan.FromSeconds(90))) throw new TimeoutException("UI body did not finish");
-        if (error != null) throw new Exception("UI body failed", error);
+        if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
         if (answers.Count > 0) throw new Exception(answers.Count + " scripted answers unused; messages: " + string.Join(" | ", Messages));
     }
 
@@ -101,6 +111,7 @@ static class Ui
                 if (c.DropDownStyle == ComboBoxStyle.DropDown && c.GetType() == typeof(ComboBox)) { c.Text = path; break; }
             foreach (Button b in All<Button>(f))
                 if (b.Text == "Open" || b.Text == "Save") { b.PerformClick(); return; }
+            throw new Exception("not a file dialog");
         };
     }
 

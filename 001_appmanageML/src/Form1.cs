@@ -87,6 +87,7 @@ namespace app_manageML {
             {
                 System.Windows.Forms.MessageBox.Show("Nastąpił problem z aktywacją aplikacji. Skontaktuj się z dostawcą oprogramowania.");
                 System.Windows.Forms.Application.Exit();
+                return;
             }
             mp.loadEncryptedXml_Click_action();
         }

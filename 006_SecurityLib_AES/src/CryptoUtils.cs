@@ -40,10 +40,13 @@ namespace SecurityLib_AES
             }
         }
 
-        /// <summary>tekst bez dopelnienia; zle haslo daje CryptographicException albo smieci</summary>
+        /// <summary>tekst (jak z pliku: bez znacznika BOM) bez dopelnienia; zle haslo daje CryptographicException albo smieci</summary>
         public static string decryptAES(byte[] cipher, byte[] key)
         {
-            return Encoding.UTF8.GetString(decryptAES_raw(cipher, key)).TrimEnd('\0');
+            using (StreamReader reader = new StreamReader(new MemoryStream(decryptAES_raw(cipher, key)), Encoding.UTF8, true))
+            {
+                return reader.ReadToEnd().TrimEnd('\0');
+            }
         }
 
         /// <summary>odszyfrowane bajty razem z dopelnieniem (bajty zerowe); puste wejscie daje puste wyjscie</summary>

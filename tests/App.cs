@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using app_manageML;
+using app_manageML.controlContext;
+using app_manageML.dataAndGUI;
+using Microsoft.Win32;
+
+/// <summary>
+/// The program's window as Form1 builds it (MainPanel, tree, input panel, AppControl), without
+/// showing it: the licence check runs in Form1's Shown handler, so tests begin behind it.
+/// </summary>
+class App
+{
+    public const string LicenceKey = "LIC-TEST-0001";
+    public readonly Form1 Form;
+    public readonly MainPanel Panel;
+    public readonly TreeViewStore Tree;
+
+    static App()
+    {
+        File.WriteAllText(Ui.Temp("keys.txt"), "00001234;1234567890\n00005678;2345678901\n");
+        Environment.SetEnvironmentVariable("IFLUX_KEY_FILE", Ui.Temp("keys.txt"));
+    }
+
+    public App()
+    {
+        Form = new Form1();
+        Panel = (MainPanel)Ui.Get(Form, "mp");
+        Tree = (TreeViewStore)Ui.Get(Panel, "leftTV");
+        AppControl.InstanceAC.clearDeviIdAddrHT();
+        AppControl.InstanceAC.DataChanged = false;
+        AppControl.InstanceAC.FileSaveInfo.unset();
+    }
+
+    /// <summary>the licence key as the activation in Form1 stores it</summary>
+    public void Licensed(string key)
+    {
+        RegistryKey reg = Registry.CurrentUser.CreateSubKey("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\EncryptedDate");
+        if (key == null) reg.DeleteValue(Form.keyNameLicense, false); else reg.SetValue(Form.keyNameLicense, key);
+    }
+
+    /// <summary>fills the new-address fields and presses the add button's action</summary>
+    public void AddAddress(params string[] v)
+    {
+        InputAddrPanel iap = (InputAddrPanel)Ui.Get(Panel, "iap");
+        string[] boxes = { "cityTB", "townTB", "streetNameTB", "streetNumTB", "stairwayTB", "flatNumTB", "floorNumTB", "firstNameTB", "lastNameTB" };
+        for (int i = 0; i < boxes.Length; i++) ((TextBox)Ui.Get(iap, boxes[i])).Text = i < v.Length ? v[i] : "";
+        Panel.addNewAddress();
+    }
+
+    public AddressMO Address(int index)
+    {
+        return (AddressMO)Tree.getAddressMOList()[index];
+    }
+
+    /// <summary>types the device id and type into the address panel and presses its add button</summary>
+    public void AddDevice(AddressMO amo, string id, string type)
+    {
+        object panel = Ui.Get(amo, "addressP");
+        panel.GetType().GetProperty("devIdTB_Val").SetValue(panel, id);
+        panel.GetType().GetProperty("devTypeTB_Val").SetValue(panel, type);
+        Ui.Call(amo, "addDevice_Click", null, EventArgs.Empty);
+    }
+
+    public static string Xml(AddressMO amo)
+    {
+        var doc = new System.Xml.XmlDocument();
+        doc.AppendChild(doc.CreateElement("m"));
+        amo.store(doc, doc.DocumentElement, null);
+        return doc.OuterXml;
+    }
+}
