@@ -32,7 +32,7 @@ namespace app_manageML.dataAndGUI
         public static readonly string STR_FLOOR_TT = LangTags.Floor + "\r\n" + LangTags.DoubleclickToEdit;
         public static readonly string STR_FIRSTNAME_TT = LangTags.FirstName + "\r\n" + LangTags.DoubleclickToEdit;
         public static readonly string STR_LASTNAME_TT = LangTags.LastnameC + "\r\n" + LangTags.DoubleclickToEdit;
-        public string keyNameLicense = "AppPathSettingsLicGARVEREN1911v30017";
+        public string keyNameLicense = "AppPathSettingsLicECOMA1911v30017";
         RegistryKey EncryptedKey = Registry.CurrentUser.CreateSubKey(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\EncryptedDate");
 
 
@@ -1507,15 +1507,9 @@ namespace app_manageML.dataAndGUI
                 prompt.Controls.Add(textLabel);
                 prompt.AcceptButton = confirmation;
                 prompt.ControlBox = false;
-                // The dialog is shown a second time after OK. The text is returned only if that
-                // second showing also ends with OK, and "" otherwise.
                 DialogResult ret = prompt.ShowDialog();
                 if (ret == DialogResult.OK)
                 {
-                    if(prompt.ShowDialog() != DialogResult.OK)
-                    {
-                        return "";
-                    }
                     return textBox.Text;
                 }
                 return "false";

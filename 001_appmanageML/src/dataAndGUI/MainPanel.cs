@@ -66,7 +66,7 @@ namespace app_manageML.dataAndGUI
 		[DllImport("IFluxGetRadio.dll", EntryPoint="GetRadioTest", CharSet=System.Runtime.InteropServices.CharSet.Ansi)]
 		public static extern bool GetRadioTest();
 		
-		public string keyNameLicense = "AppPathSettingsLicGARVEREN1911v30017";
+		public string keyNameLicense = "AppPathSettingsLicECOMA1911v30017";
 		
 		Microsoft.Win32.RegistryKey EncryptedKey =
 			Microsoft.Win32.Registry.CurrentUser.CreateSubKey("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\EncryptedDate");

@@ -428,8 +428,8 @@ namespace app_manageML.dataAndGUI
 
 
                 // Files without a valid isAddrCoded value fall back to a lookup by device id. The
-                // flag stays true only when the stored address equals addrRF. The variable is
-                // never reset, so it carries over from the previous device.
+                // flag is true only when the stored address equals addrRF.
+                isAddrCoded = false;
                 try
                 {
                     isAddrCoded = Boolean.Parse(((XmlElement)n2).GetAttribute("isAddrCoded"));
