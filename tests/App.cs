@@ -6,6 +6,7 @@ using app_manageML;
 using app_manageML.controlContext;
 using app_manageML.dataAndGUI;
 using Microsoft.Win32;
+using AppContext = app_manageML.controlContext.AppContext;
 
 /// <summary>
 /// The program's window as Form1 builds it (MainPanel, tree, input panel, AppControl), without
@@ -32,6 +33,32 @@ class App
         AppControl.InstanceAC.clearDeviIdAddrHT();
         AppControl.InstanceAC.DataChanged = false;
         AppControl.InstanceAC.FileSaveInfo.unset();
+        AppContext.InstanceACtx.DestinationEmailInfo = new EmailUtilsMy.DestinationEmailInfo();
+    }
+
+    public MenuItem Menu(string field)
+    {
+        return (MenuItem)Ui.Get(Form, field);
+    }
+
+    /// <summary>the window of this type that a handler opened (not modal)</summary>
+    public static T Opened<T>() where T : Form
+    {
+        T found = null;
+        foreach (Form f in Application.OpenForms) if (f is T) found = (T)f;
+        return found;
+    }
+
+    public static string Grid(DGViewAndPrint view)
+    {
+        var sb = new System.Text.StringBuilder();
+        foreach (DataGridViewRow row in view.DataGV.Rows)
+        {
+            foreach (DataGridViewCell cell in row.Cells) sb.Append(cell.Value).Append('|');
+            sb.Append('\n');
+        }
+        view.Close();
+        return sb.ToString();
     }
 
     /// <summary>the licence key as the activation in Form1 stores it</summary>

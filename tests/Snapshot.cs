@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
 
 /// <summary>
 /// Writes a readings snapshot in the 002 format (devices, addresses, locations), as the
@@ -31,6 +32,27 @@ static class Snapshot
         }
         bw.Write(0);
         return ms.ToArray();
+    }
+
+    /// <summary>
+    /// a measured-data file as the measuring app writes it: the snapshot's first byte twice at
+    /// its start, encrypted like SecurityLib_AES (AES-CBC, key MD5 of the password, IV first)
+    /// </summary>
+    public static void WriteMeasuredFile(string path, string password, byte[] snapshot)
+    {
+        var plain = new byte[snapshot.Length + 1];
+        plain[0] = snapshot[0];
+        snapshot.CopyTo(plain, 1);
+        using (Aes aes = Aes.Create())
+        {
+            aes.Padding = PaddingMode.Zeros;
+            aes.Key = SecurityLib_AES.CryptoUtils.getMD5Hash(password);
+            var ms = new MemoryStream();
+            ms.Write(aes.IV, 0, 16);
+            byte[] cipher = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
+            ms.Write(cipher, 0, cipher.Length);
+            File.WriteAllBytes(path, ms.ToArray());
+        }
     }
 
     private static void WriteAddress(BinaryWriter bw, string[] a)

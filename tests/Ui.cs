@@ -65,14 +65,23 @@ static class Ui
                         continue;
                     }
                     handled[f] = DateTime.Now;
+                    Form shown = f;
+                    EventHandler hidden = null;
+                    hidden = (o, a) => { if (!shown.Visible) { handled.Remove(shown); shown.VisibleChanged -= hidden; } };
+                    f.VisibleChanged += hidden;
                     var field = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                     if (field != null) Messages.Add((string)field.GetValue(f));
-                    try
+                    Action<Form> answer = answers.Count > 0 ? answers.Dequeue() : null;
+                    // answered after the tick returns: an answer may open the next dialog
+                    f.BeginInvoke((Action)(() =>
                     {
-                        if (answers.Count > 0) answers.Dequeue()(f);
-                        else throw new Exception("unexpected");
-                    }
-                    catch (Exception ex) { Messages.Add("DIALOG '" + f.Text + "' NOT ANSWERED: " + ex.Message); f.DialogResult = DialogResult.Cancel; }
+                        try
+                        {
+                            if (answer == null) throw new Exception("unexpected");
+                            answer(f);
+                        }
+                        catch (Exception ex) { Messages.Add("DIALOG '" + f.Text + "' NOT ANSWERED: " + ex.Message); f.DialogResult = DialogResult.Cancel; }
+                    }));
                 }
             };
             timer.Start();
@@ -80,7 +89,7 @@ static class Ui
             catch (Exception ex) { error = ex; }
             finally { timer.Stop(); timer.Dispose(); done.Set(); }
         });
-        if (!done.Wait(TimeSpan.FromSeconds(90))) throw new TimeoutException("UI body did not finish");
+        if (!done.Wait(TimeSpan.FromSeconds(90))) throw new TimeoutException("UI body did not finish; messages: " + string.Join(" | ", Messages));
         if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
         if (answers.Count > 0) throw new Exception(answers.Count + " scripted answers unused; messages: " + string.Join(" | ", Messages));
     }

@@ -597,10 +597,28 @@ namespace app_manageML {
             this.exportPlainTextMI.Text = "Zapisz jako niekodowany (txt)";
 
 
+            // 
+            // computeConsumptionMI, fullConversionOutputFileMI (measured data files)
+            // 
+            this.computeConsumptionMI = new System.Windows.Forms.MenuItem();
+            this.computeConsumptionMI.Text = "Oblicz zużycie";
+            this.computeConsumptionMI.Click += new System.EventHandler(mp.computeConsumptionMI_Event);
+            this.fullConversionOutputFileMI = new System.Windows.Forms.MenuItem();
+            this.fullConversionOutputFileMI.Text = "Wczytaj plik odczytów";
+            this.fullConversionOutputFileMI.Click += new System.EventHandler(mp.loadMeasuredData_Event);
+            this.processDataFileMI.MenuItems.Add(this.fullConversionOutputFileMI);
+            this.processDataFileMI.MenuItems.Add(this.computeConsumptionMI);
+
             this.codedAddrMenuItem.MenuItems.Add(this.loadDataFileMI);
             this.codedAddrMenuItem.MenuItems.Add(this.decryptFileMI);
             this.codedAddrMenuItem.MenuItems.Add(this.removeSelectedMI);
+            this.codedAddrMenuItem.MenuItems.Add(this.editEmailInfoMI);
+            this.codedAddrMenuItem.MenuItems.Add(this.toggleAllowPlainTextSaveMeasureAppMI);
             this.editMenuItem.MenuItems.Add(this.checkCodedAddrMI);
+            this.editMenuItem.MenuItems.Add(this.listUnCodedAddrMI);
+            this.editMenuItem.MenuItems.Add(this.importCodedAddrMI);
+            this.editMenuItem.MenuItems.Add(this.exportCodedAddrMI);
+            this.editMenuItem.MenuItems.Add(this.clearImportsMI);
 
             this.menuItem1.MenuItems.Add(this.upladEncryptedFileMI);
             this.menuItem1.MenuItems.Add(this.upladFileMI);
@@ -618,6 +636,8 @@ namespace app_manageML {
             this.mainMenu.MenuItems.Add(this.menuItem1);
             this.mainMenu.MenuItems.Add(this.codedAddrMenuItem);
             this.mainMenu.MenuItems.Add(this.editMenuItem);
+            this.mainMenu.MenuItems.Add(this.processDataFileMI);
+            this.mainMenu.MenuItems.Add(this.showMI);
             
             this.mainMenu.MenuItems.Add(this.helpMenuItem);
             
