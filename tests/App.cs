@@ -49,6 +49,16 @@ class App
         return found;
     }
 
+    /// <summary>shows a part of the window in a window of its own (Form1 itself would start the licence check)</summary>
+    public static Form Show(Control part)
+    {
+        var host = new Form { Size = new System.Drawing.Size(1200, 700) };
+        host.Controls.Add(part);
+        host.Show();
+        Application.DoEvents();
+        return host;
+    }
+
     public static string Grid(DGViewAndPrint view)
     {
         var sb = new System.Text.StringBuilder();

@@ -148,6 +148,9 @@ static class Ui
 
     public static object Call(object o, string method, params object[] args)
     {
-        return o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(o, args);
+        for (Type t = o.GetType(); t != null; t = t.BaseType)
+            foreach (MethodInfo m in t.GetMethods(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                if (m.Name == method && m.GetParameters().Length == args.Length) return m.Invoke(o, args);
+        throw new MissingMethodException(o.GetType().Name, method);
     }
 }
