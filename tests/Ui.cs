@@ -23,6 +23,7 @@ static class Ui
     {
         // the test home comes from tests.runsettings; nothing of a real user's is touched
         if (!Home.StartsWith("/tmp/")) throw new InvalidOperationException("tests need tests.runsettings");
+        Directory.CreateDirectory(Home);
         foreach (string d in Directory.GetDirectories(Home)) Directory.Delete(d, true);
         foreach (string f in Directory.GetFiles(Home)) System.IO.File.Delete(f);
         Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
