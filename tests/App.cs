@@ -62,7 +62,7 @@ class App
     public static string Grid(DGViewAndPrint view)
     {
         var sb = new System.Text.StringBuilder();
-        foreach (DataGridViewRow row in view.DataGV.Rows)
+        foreach (DataGridViewRow row in ((DataGridView)Ui.Get(view, "dataGV")).Rows)
         {
             foreach (DataGridViewCell cell in row.Cells) sb.Append(cell.Value).Append('|');
             sb.Append('\n');

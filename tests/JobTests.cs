@@ -110,16 +110,12 @@ public class JobTests
     }
 
     [Fact]
-    public void EnterInTheLastBoxAddsTheAddressAndANodeShowsAtMostFiftyOne()
+    public void EnterInTheLastBoxAddsTheAddressAndANodeShowsAtMostFifty()
     {
         Ui.Run(() =>
         {
             var app = new App();
-            for (int i = 1; i <= 52; i++)
-            {
-                app.AddAddress("Nysa", "Nysa", "Rynek", "1", "", i.ToString(), "0", "Jan", "Nowak" + i);
-                if (i == 52) break;
-            }
+            for (int i = 1; i <= 52; i++) app.AddAddress("Nysa", "Nysa", "Rynek", "1", "", i.ToString(), "0", "Jan", "Nowak" + i);
             InputAddrPanel iap = (InputAddrPanel)Ui.Get(app.Panel, "iap");
             foreach (string box in new[] { "flatNumTB", "lastNameTB" }) ((TextBox)Ui.Get(iap, box)).Text = "53";
             Ui.Call((TextBox)Ui.Get(iap, "lastNameTB"), "OnKeyPress", new KeyPressEventArgs('\r'));
@@ -128,7 +124,7 @@ public class JobTests
             App.Show(app.Panel);
             app.Tree.SelectedNode = app.Tree.Nodes[0];
             Panel right = (Panel)Ui.Get(app.Panel, "rightP");
-            Assert.Equal(51, right.Controls.OfType<AddressMO>().Count());
+            Assert.Equal(50, right.Controls.OfType<AddressMO>().Count());
             Assert.Single(right.Controls.Cast<Control>(), c => c.GetType().Name == "TooManyObjects");
         });
     }

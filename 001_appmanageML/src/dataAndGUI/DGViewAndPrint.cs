@@ -36,7 +36,5 @@ namespace app_manageML.dataAndGUI
                 dataGV.Rows.Add(Array.ConvertAll(fields, f => (object)f.Trim()));
             }
         }
-
-        public DataGridView DataGV { get { return dataGV; } }
     }
 }

@@ -871,7 +871,7 @@ namespace app_manageML.dataAndGUI
 	            
 				foreach (AddressMO amo in alNodes)
 				{
-					if (nodeCounter++ > MAX_NO_OF_OBJECTS)
+					if (nodeCounter++ >= MAX_NO_OF_OBJECTS)
 					{
 						amo.Location = new System.Drawing.Point(BOTTOM_MARGIN, tempTop);
 						tempTop += amo.Height;
