@@ -101,6 +101,20 @@ class App
         Ui.Call(amo, "addDevice_Click", null, EventArgs.Empty);
     }
 
+    /// <summary>a saved file's XML with one flat (Opole, Polna 1, Jan Nowak) holding these device elements</summary>
+    public static string FlatXml(string devices)
+    {
+        return "<measure_list allowPlainExport=\"0\"><measures city=\"Opole\"><address town=\"Opole\" street=\"Polna\" no=\"1\" stairway=\"0\">"
+            + "<subject flat_no=\"1\" floor_no=\"0\" first_name=\"Jan\" last_name=\"Nowak\">" + devices + "</subject></address></measures></measure_list>";
+    }
+
+    /// <summary>loads that flat into the tree as an unencrypted file is loaded</summary>
+    public void Load(string devices)
+    {
+        AppControl.InstanceAC.Password = null;
+        Tree.loadXmlData(FlatXml(devices));
+    }
+
     public static string Xml(AddressMO amo)
     {
         var doc = new System.Xml.XmlDocument();

@@ -13,15 +13,13 @@ using AppContext = app_manageML.controlContext.AppContext;
 
 public class JobTests
 {
-    const string Flat = "<measure_list allowPlainExport=\"0\"><measures city=\"Opole\"><address town=\"Opole\" street=\"Polna\" no=\"1\" stairway=\"0\">"
-        + "<subject flat_no=\"1\" floor_no=\"0\" first_name=\"Jan\" last_name=\"Nowak\"><device id=\"00006001\" addrRF=\"1000006001\" type=\"WM\" isAddrCoded=\"False\" readPlace=\"piwnica nr 6\" />"
-        + "<device id=\"00006002\" addrRF=\"1000006002\" type=\"WM\" isAddrCoded=\"False\" /></subject></address></measures></measure_list>";
+    const string FlatDevices = "<device id=\"00006001\" addrRF=\"1000006001\" type=\"WM\" isAddrCoded=\"False\" readPlace=\"piwnica nr 6\" />"
+        + "<device id=\"00006002\" addrRF=\"1000006002\" type=\"WM\" isAddrCoded=\"False\" />";
 
     static App Loaded()
     {
         var app = new App();
-        AppControl.InstanceAC.Password = null;
-        app.Tree.loadXmlData(Flat);
+        app.Load(FlatDevices);
         return app;
     }
 
@@ -49,7 +47,7 @@ public class JobTests
     public void PlainXmlFileFillsTheTree()
     {
         string file = Ui.Temp("plain.xml");
-        File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + Flat, new System.Text.UTF8Encoding(true));
+        File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + App.FlatXml(FlatDevices), new System.Text.UTF8Encoding(true));
         Ui.Run(() =>
         {
             var app = new App();

@@ -77,10 +77,7 @@ public class MenuTests
             Assert.Equal("1000000003", AppControl.InstanceAC.getAddrFromId("00007003"));
             Assert.Equal(3, AppControl.InstanceAC.ImportsD.Count);
 
-            AppControl.InstanceAC.Password = null;
-            app.Tree.loadXmlData("<measure_list><measures city=\"Opole\"><address town=\"Opole\" street=\"Polna\" no=\"1\" stairway=\"0\">"
-                + "<subject flat_no=\"1\" floor_no=\"0\" first_name=\"Jan\" last_name=\"Nowak\"><device id=\"00007001\" addrRF=\"1000000001\" type=\"WM\" />"
-                + "<device id=\"00007999\" addrRF=\"1000000999\" type=\"WM\" /></subject></address></measures></measure_list>");
+            app.Load("<device id=\"00007001\" addrRF=\"1000000001\" type=\"WM\" /><device id=\"00007999\" addrRF=\"1000000999\" type=\"WM\" />");
             app.Menu("listUnCodedAddrMI").PerformClick();
             Assert.Equal("00007999|\n", App.Grid(App.Opened<DGViewAndPrint>()));
 
@@ -111,10 +108,7 @@ public class MenuTests
         Ui.Run(() =>
         {
             var app = new App();
-            AppControl.InstanceAC.Password = null;
-            app.Tree.loadXmlData("<measure_list><measures city=\"Opole\"><address town=\"Opole\" street=\"Polna\" no=\"1\" stairway=\"0\">"
-                + "<subject flat_no=\"1\" floor_no=\"0\" first_name=\"Jan\" last_name=\"Nowak\"><device id=\"00008001\" addrRF=\"1\" type=\"WM\" isAddrCoded=\"False\" readPlace=\"piwnica\" />"
-                + "</subject></address></measures></measure_list>");
+            app.Load("<device id=\"00008001\" addrRF=\"1\" type=\"WM\" isAddrCoded=\"False\" readPlace=\"piwnica\" />");
             Control readPlace = Ui.All<Button>(app.Address(0)).Find(b => b.Text == "piwnica").Parent;
             app.Menu("toggleReadPlaceMI").PerformClick();
             Assert.False(AppContext.InstanceACtx.Is_ReadPlaceOn);

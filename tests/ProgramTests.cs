@@ -102,16 +102,11 @@ public class ProgramTests
     {
         string imports = Ui.Temp("imports_plain.txt");
         File.WriteAllText(imports, "00001111;2222222222\r\n");
-        string xml = "<measure_list><measures city=\"Opole\"><address town=\"Opole\" street=\"Polna\" no=\"1\" stairway=\"0\">"
-            + "<subject flat_no=\"1\" floor_no=\"0\" first_name=\"Jan\" last_name=\"Nowak\">"
-            + "<device id=\"00001111\" addrRF=\"2222222222\" type=\"WM\" /><device id=\"00003333\" addrRF=\"3333333333\" type=\"WM\" />"
-            + "</subject></address></measures></measure_list>";
         Ui.Run(() =>
         {
             var app = new App();
             AppControl.InstanceAC.importNewData(imports);
-            AppControl.InstanceAC.Password = null;
-            app.Tree.loadXmlData(xml);
+            app.Load("<device id=\"00001111\" addrRF=\"2222222222\" type=\"WM\" /><device id=\"00003333\" addrRF=\"3333333333\" type=\"WM\" />");
             string stored = App.Xml(app.Address(0));
             Assert.Contains("id=\"00001111\" addrRF=\"2222222222\" type=\"WM\" isAddrCoded=\"True\"", stored);
             Assert.Contains("id=\"00003333\" addrRF=\"3333333333\" type=\"WM\" isAddrCoded=\"False\"", stored);
