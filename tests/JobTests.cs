@@ -86,6 +86,24 @@ public class JobTests
     }
 
     [Fact]
+    public void AddressesShownInTheWindowStayThroughDialogsAndSaves()
+    {
+        string file = Ui.Temp("Opole_shown.bin");
+        Ui.Run(() =>
+        {
+            var app = new App();
+            Form window = App.Show(app.Panel);
+            app.AddAddress("Opole", "Opole", "Polna", "1", "", "1", "0", "Jan", "Abacki");
+            app.Menu("exportMI").PerformClick();
+            app.Menu("exportMI").PerformClick();
+            Assert.Single(app.Tree.getAddressMOList());
+            window.Close();
+        }, Ui.Type("haslo12"), Ui.File(file), Ui.Ok, Ui.Ok);
+        AppControl.InstanceAC.Password = CryptoUtils.getMD5Hash("haslo12");
+        Assert.Contains("last_name=\"Abacki\"", app_manageML.utils.FileUtils.getCodedFile(file));
+    }
+
+    [Fact]
     public void ClosingTheFileOrTheWindowAsksToSaveChanges()
     {
         Ui.Run(() =>
@@ -171,7 +189,13 @@ public class JobTests
             TreeNodeWithMembers flat = app.Address(0).Node;
             Assert.Equal(@"Opole\Opole\Polna\1\0\1 - Jan Kowal", flat.FullPath);
             Assert.Same(app.Address(0), flat.getMembers()[0]);
+            Assert.Single(flat.Parent.Nodes);
             Assert.Contains("last_name=\"Kowal\"", App.Xml(app.Address(0)));
+
+            Ui.Call(panel, "label_DoubleClick", Ui.Get(panel, "cityLB"), EventArgs.Empty);
+            editor.Text = "Nysa";
+            Ui.Call(panel, "modifyTB_KeyUp", editor, new KeyEventArgs(Keys.Return));
+            Assert.Equal("Nysa", ((TreeNode)Assert.Single(app.Tree.Nodes)).Text);
         });
     }
 

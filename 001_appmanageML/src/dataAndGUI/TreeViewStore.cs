@@ -471,27 +471,29 @@ namespace app_manageML.dataAndGUI
         /// <summary>
         /// When a record is disabled, it is detached, its emptiest ancestor branch is pruned, and
         /// it is re-attached under a path built from its current address values. Enabled is then
-        /// set back on.
+        /// set back on. A record disabled with its window (a modal dialog disables every open
+        /// window) stays where it is.
         /// </summary>
         private void addrMO_EnabledChanged(Object obj, EventArgs ea)
         {
-            if (!((AddressMO)obj).Enabled)
+            if (!((AddressMO)obj).Enabled && (((AddressMO)obj).Parent == null || ((AddressMO)obj).Parent.Enabled))
             {
                 TreeNodeWithMembers tnwm = ((AddressMO)obj).Node;
                 tnwm.removeFromMembers((AddressMO)obj);
 
-                // Nodes.Remove acts on the root collection, so in practice only a city node is
-                // removed.
-                if (((TreeNodeWithMembers)tnwm.Parent.Parent.Parent.Parent).getMembers().Count == 0)
-                    this.Nodes.Remove(tnwm.Parent.Parent.Parent.Parent);
+                // The emptiest branch, up to the city, is removed from its own parent.
+                if (((TreeNodeWithMembers)tnwm.Parent.Parent.Parent.Parent.Parent).getMembers().Count == 0)
+                    tnwm.Parent.Parent.Parent.Parent.Parent.Remove();
+                else if (((TreeNodeWithMembers)tnwm.Parent.Parent.Parent.Parent).getMembers().Count == 0)
+                    tnwm.Parent.Parent.Parent.Parent.Remove();
                 else if (((TreeNodeWithMembers)tnwm.Parent.Parent.Parent).getMembers().Count == 0)
-                    this.Nodes.Remove(tnwm.Parent.Parent.Parent);
+                    tnwm.Parent.Parent.Parent.Remove();
                 else if (((TreeNodeWithMembers)tnwm.Parent.Parent).getMembers().Count == 0)
-                    this.Nodes.Remove(tnwm.Parent.Parent);
+                    tnwm.Parent.Parent.Remove();
                 else if (((TreeNodeWithMembers)tnwm.Parent).getMembers().Count == 0)
-                    this.Nodes.Remove(tnwm.Parent);
+                    tnwm.Parent.Remove();
                 else if (tnwm.getMembers().Count == 0)
-                    this.Nodes.Remove(tnwm);
+                    tnwm.Remove();
 
                 addAddressMO(checkAndGetNode(((AddressMO)obj).AddrParametersLB), (AddressMO)obj);
                 ((AddressMO)obj).Enabled = true;
