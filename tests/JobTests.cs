@@ -261,6 +261,11 @@ public class JobTests
         string text = File.ReadAllText(output);
         Assert.StartsWith("ID urządzenia ; Typ urządzenia", text);
         Assert.Contains("\r\n00001234;f2;f4;f5;", text);
+
+        string wrong = Ui.Temp("odczyty_zle.txt");
+        Ui.Run(() => new App().Menu("loadDataFileMI").PerformClick(), Ui.File(source), Ui.Type("zlehaslo"), Ui.File(wrong), Ui.Ok);
+        Assert.Equal(new[] { LangTags.DecryptingNotSuccessfull + ". " + LangTags.InsertedCorrectPassQ }, Ui.Messages);
+        Assert.False(File.Exists(wrong));
     }
 
     [Fact]

@@ -18,7 +18,7 @@ public class SupportTests
         byte[] cipher = CryptoUtils.encryptAES("<?xml?>zażółć", key);
         Assert.Equal("<?xml?>zażółć", CryptoUtils.decryptAES(cipher, key));
         Assert.Equal(0, CryptoUtils.decryptAES_raw(cipher, key).Length % 16);
-        Assert.NotEqual("<?xml?>zażółć", CryptoUtils.decryptAES(cipher, CryptoUtils.getMD5Hash("zle")));
+        Assert.Throws<CryptographicException>(() => CryptoUtils.decryptAES(cipher, CryptoUtils.getMD5Hash("zle")));
         Assert.NotEqual(cipher, CryptoUtils.encryptAES("<?xml?>zażółć", key));
         Assert.Empty(CryptoUtils.decryptAES_raw(new byte[0], key));
         Assert.Throws<CryptographicException>(() => CryptoUtils.decryptAES_raw(Encoding.ASCII.GetBytes("00001234;1234567890\r\n"), key));

@@ -40,12 +40,19 @@ namespace SecurityLib_AES
             }
         }
 
-        /// <summary>tekst (jak z pliku: bez znacznika BOM) bez dopelnienia; zle haslo daje CryptographicException albo smieci</summary>
+        /// <summary>tekst (jak z pliku: bez znacznika BOM) bez dopelnienia; zle haslo (bajty, ktore nie sa tekstem UTF-8) daje CryptographicException</summary>
         public static string decryptAES(byte[] cipher, byte[] key)
         {
-            using (StreamReader reader = new StreamReader(new MemoryStream(decryptAES_raw(cipher, key)), Encoding.UTF8, true))
+            try
             {
-                return reader.ReadToEnd().TrimEnd('\0');
+                using (StreamReader reader = new StreamReader(new MemoryStream(decryptAES_raw(cipher, key)), new UTF8Encoding(false, true), true))
+                {
+                    return reader.ReadToEnd().TrimEnd('\0');
+                }
+            }
+            catch (DecoderFallbackException ex)
+            {
+                throw new CryptographicException("Decrypted data is not text: wrong key.", ex);
             }
         }
 
