@@ -47,6 +47,12 @@ public class LibraryTests
 
         Assert.Equal(new object[] { "127.0.0.1", (short)2525, "jan", "tajne", "jan@example.org", "biuro@example.org", "Odczyty", "W załączeniu", false, true },
             new object[] { back.SmtpServer, back.Port, back.Login, back.Password, back.SenderMA.Value, back.RecipientMA.Value, back.MsgSubject, back.MsgBody, back.Active, back.Filled });
+
+        // switched on, missing entries are reported
+        ((XmlElement)doc.GetElementsByTagName(EmailInfoXML.ELM_EMAILINFO)[0]).SetAttribute(EmailInfoXML.ATTR_EMAILINFO_ENABLED, "1");
+        ((XmlElement)doc.GetElementsByTagName(EmailInfoXML.ELM_SENDERINFO)[0]).RemoveAttribute(EmailInfoXML.ATTR_SENDER_SMTP);
+        Ui.Run(() => Assert.True(EmailInfoXML.parseEmailInfoElm(doc, null).Active), Ui.Ok);
+        Assert.Equal(EmailInfoXML.MSG_MISSINGENTRIES + "\r\n" + EmailInfoXML.MSG_MISSINGENTRIES_SMTP + "\r\n", Ui.Messages[0]);
     }
 
     [Fact]
@@ -56,7 +62,8 @@ public class LibraryTests
         Assert.False(EmailSend.setSenderEmailAddress(info, "not an address"));
         Assert.Null(info.SenderMA);
         Assert.False(EmailSend.testValidEmailAddress(""));
-        Assert.Contains(info.STR_SENDER, info.setAllData("jan", "", "smtp", 25, null, "zly", "biuro@example.org"));
+        Assert.Contains(info.STR_SENDER, info.setAllData("jan", "", "smtp", 2525, null, "zly", "biuro@example.org"));
+        Assert.Equal(2525, info.Port);
     }
 
     [Fact]
@@ -75,9 +82,13 @@ public class LibraryTests
 
         Assert.True(EmailSend.Instance.sendEmail(info, Encoding.ASCII.GetBytes("serial;value")));
         Assert.Contains("c2VyaWFsO3ZhbHVl", server.Received()); // the data, base64
+        // the data alone goes to the destination last given
+        Assert.True(EmailSend.Instance.sendEmail(Encoding.ASCII.GetBytes("drugi;odczyt")));
+        Assert.Contains("ZHJ1Z2k7b2Rjenl0", server.Received());
 
         info.Port = (short)SmtpListener.FreePort();
         Assert.False(EmailSend.Instance.sendTestEmail(info));
+        Assert.False(EmailSend.Instance.sendEmail(Encoding.ASCII.GetBytes("drugi;odczyt")));
     }
 }
 

@@ -59,6 +59,8 @@ namespace EmailUtilsMy
             this.SmtpServer = smtpServer;
             validateValue(resultSB, smtpServer, STR_SMTP_SERVER);
 
+            this.Port = port;
+
             this.SenderMA = validateEmailAddress(resultSB, msgFrom, STR_SENDER);
             this.RecipientMA = validateEmailAddress(resultSB, msgTo, STR_RECIPIENT);
 

@@ -208,6 +208,12 @@ namespace EmailUtilsMy
                 }
             }
 
+            // With sending switched on, the entries that are missing are reported.
+            if (emailMissingSB.Length > 0 && destinationEmailInfo.Active)
+            {
+                MessageBox.Show(MSG_MISSINGENTRIES + MSG_MISSINGENTRIES_SEPARATOR + emailMissingSB.ToString());
+            }
+
             return destinationEmailInfo;
         }
 

@@ -25,14 +25,16 @@ namespace EmailUtilsMy
             }
         }
 
+        /// <summary>sends to the destination last given to sendTestEmail or sendEmail; false when none was given or sending failed</summary>
         public bool sendEmail(Byte[] data) {
 
-            EmailSend.Instance.sendEmail(destinationEmailInfo, data);
+            if (destinationEmailInfo == null) return false;
 
-            return true;
+            return EmailSend.Instance.sendEmail(destinationEmailInfo, data);
         }
 
         public bool sendTestEmail(DestinationEmailInfo destinationEmailInfo) {
+            this.destinationEmailInfo = destinationEmailInfo;
             SmtpClient smtpClient = setSmtpClient(destinationEmailInfo);
             SmtpMessage mailMessage = setSmtpMessage(destinationEmailInfo);
 
@@ -43,6 +45,7 @@ namespace EmailUtilsMy
 
         public bool sendEmail(DestinationEmailInfo destinationEmailInfo, Byte[] data)
         {
+            this.destinationEmailInfo = destinationEmailInfo;
             SmtpClient smtpClient = setSmtpClient(destinationEmailInfo);
             SmtpMessage mailMessage = setSmtpMessage(destinationEmailInfo);
 
