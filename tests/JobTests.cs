@@ -220,6 +220,8 @@ public class JobTests
             places.SelectedIndex = 0;
             Assert.Equal("strych nr 6", ((Button)Ui.Get(readPlace, "editBT")).Text);
             Assert.Contains("strych nr 6", places.Items.Cast<object>().Select(o => o.ToString()));
+            Assert.Contains("strych nr 6", AppContext.InstanceACtx.ReadPlaceCollectionInfo);
+            Assert.Contains("strych nr 6", AppContext.InstanceACtx.ReadPlaceCollectionSelect);
             Press((Button)Ui.Get(readPlace, "deleteBT"));
             Assert.Contains("id=\"00006002\" addrRF=\"1000006002\" type=\"WM\" isAddrCoded=\"False\" readPlace=\"\"", App.Xml(app.Address(0)));
         }, Ui.Type("za szafką"), Ui.Type("strych nr 6"));

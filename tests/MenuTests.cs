@@ -65,17 +65,20 @@ public class MenuTests
     [Fact]
     public void ImportsAreAddedFromPlainAndEncryptedFilesListedAndCleared()
     {
-        string plain = Ui.Temp("keys_plain.txt"), encrypted = Ui.Temp("keys_encrypted.dat");
+        string plain = Ui.Temp("keys_plain.txt"), encrypted = Ui.Temp("keys_encrypted.dat"), shortFile = Ui.Temp("keys_short.dat");
         File.WriteAllText(plain, "00007001;1000000001\r\n00007002;1000000002\r\n");
         File.WriteAllBytes(encrypted, CryptoUtils.encryptAES("encrypted\r\n00007003;1000000003\r\n", CryptoUtils.getMD5Hash("IMPORTS_KEY_PLACEHOLDER")));
+        File.WriteAllBytes(shortFile, CryptoUtils.encryptAES("encrypted\r\n7;3\r\n", CryptoUtils.getMD5Hash("IMPORTS_KEY_PLACEHOLDER")));
         Ui.Run(() =>
         {
             var app = new App();
             app.Menu("clearImportsMI").PerformClick();
             app.Menu("importCodedAddrMI").PerformClick();
             app.Menu("importCodedAddrMI").PerformClick();
+            app.Menu("importCodedAddrMI").PerformClick();
             Assert.Equal("1000000003", AppControl.InstanceAC.getAddrFromId("00007003"));
-            Assert.Equal(3, AppControl.InstanceAC.ImportsD.Count);
+            Assert.Equal("3", AppControl.InstanceAC.getAddrFromId("7"));
+            Assert.Equal(4, AppControl.InstanceAC.ImportsD.Count);
 
             app.Load("<device id=\"00007001\" addrRF=\"1000000001\" type=\"WM\" /><device id=\"00007999\" addrRF=\"1000000999\" type=\"WM\" />");
             app.Menu("listUnCodedAddrMI").PerformClick();
@@ -83,8 +86,8 @@ public class MenuTests
 
             app.Menu("clearImportsMI").PerformClick();
             Assert.Empty(AppControl.InstanceAC.ImportsD);
-        }, Ui.Yes, Ui.Ok, Ui.File(plain), Ui.Ok, Ui.File(encrypted), Ui.Ok, Ui.Yes, Ui.Ok);
-        Assert.Equal(new[] { "Poprawnie dodano 2 rekordów z 2", "Poprawnie dodano 1 rekordów z 1", LangTags.ErasingCodedAddressesSucc }, new[] { Ui.Messages[2], Ui.Messages[3], Ui.Messages[5] });
+        }, Ui.Yes, Ui.Ok, Ui.File(plain), Ui.Ok, Ui.File(encrypted), Ui.Ok, Ui.File(shortFile), Ui.Ok, Ui.Yes, Ui.Ok);
+        Assert.Equal(new[] { "Poprawnie dodano 2 rekordów z 2", "Poprawnie dodano 1 rekordów z 1", "Poprawnie dodano 1 rekordów z 1", LangTags.ErasingCodedAddressesSucc }, new[] { Ui.Messages[2], Ui.Messages[3], Ui.Messages[4], Ui.Messages[6] });
 
         Ui.Run(() => new App().Menu("listUnCodedAddrMI").PerformClick(), Ui.Ok);
         Assert.Equal(LangTags.NoDevicesWithoutCodedAddress, Ui.Messages[0]);
@@ -159,11 +162,15 @@ public class MenuTests
     {
         string first = Ui.Temp("cons1.dat"), second = Ui.Temp("cons2.dat"), output = Ui.Temp("zuzycie.txt");
         Snapshot.WriteMeasuredFile(first, "haslo1", Snapshot.Write(new[] { new[] { "00001234", "WM", "0", "1.8.0", "100", "0.9.2", "01.02.24" } }, addresses));
-        Snapshot.WriteMeasuredFile(second, "haslo1", Snapshot.Write(new[] { new[] { "00001234", "WM", "0", "1.8.0", "160", "0.9.2", "11.02.24" } }, addresses));
+        // the second set also holds a device that the first does not
+        Snapshot.WriteMeasuredFile(second, "haslo1", Snapshot.Write(new[] { new[] { "00001234", "WM", "0", "1.8.0", "160", "0.9.2", "11.02.24" },
+            new[] { "00009999", "WM", "0", "1.8.0", "5", "0.9.2", "11.02.24" } }, new[] { new[] { "7", "Nowak", "00001234", "00009999" } }));
         Ui.Run(() => new App().Menu("computeConsumptionMI").PerformClick(),
             Ui.File(first), Ui.Type("haslo1"), Ui.File(second), Ui.Type("haslo1"), Ui.File(output), Ui.Ok);
         Assert.Equal(LangTags.ExportSucc, Ui.Messages[0]);
-        Assert.Contains("spotreba: 6 ;", File.ReadAllText(output));
+        string text = File.ReadAllText(output);
+        Assert.Contains("spotreba: 6 ;", text);
+        Assert.Contains(" ; adresy nesouhlasi ; ", text);
     }
 }
 

@@ -41,13 +41,14 @@ public class SupportTests
     }
 
     [Fact]
-    public void ConsumptionIsPerDayAndFallsBackToOneDayOrZero()
+    public void ConsumptionIsPerDaySameDayCountsAsOneAndMissingDataGivesNoValue()
     {
         Func<string, string, Dictionary<string, string>> values = (v, d) => { var x = new Dictionary<string, string> { { "1.8.0", v } }; if (d != null) x["0.9.2"] = d; return x; };
         ConsumptionProcess cp = ConsumptionProcess.InstanceAC;
         Assert.Equal(6, cp.getConsumption(values("160", "11.02.24"), values("100*m3", "01.02.24"), "WM", "WM", null));
-        Assert.Equal(60, cp.getConsumption(values("160", null), values("100", "01.02.24"), "WM", "WM", null));
-        Assert.Equal(0, cp.getConsumption(values("x", "11.02.24"), values("100", "01.02.24"), "WM", "WM", null));
+        Assert.Equal(60, cp.getConsumption(values("160", "01.02.24"), values("100", "01.02.24"), "WM", "WM", null));
+        Assert.Equal(double.NaN, cp.getConsumption(values("160", null), values("100", "01.02.24"), "WM", "WM", null));
+        Assert.Equal(double.NaN, cp.getConsumption(values("x", "11.02.24"), values("100", "01.02.24"), "WM", "WM", null));
     }
 
     [Fact]
@@ -63,5 +64,14 @@ public class SupportTests
         Assert.True(FileUtilsLib.storeStringNewFile(new FileInfo(Ui.Temp("a.txt")), "zażółć"));
         Assert.Equal("zażółć", FileUtilsLib.loadString(new FileInfo(Ui.Temp("a.txt"))));
         Assert.False(FileUtilsLib.storeBytes(new FileInfo(Ui.Temp("brak/a.bin")), new byte[1]));
+
+        // the test export is UTF-8 as its declaration says
+        var doc = new System.Xml.XmlDocument();
+        doc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><measure_list city=\"Łódź\" />");
+        app_manageML.controlContext.AppControl.InstanceAC.FilePath = Ui.Temp("eksport");
+        Assert.True(app_manageML.utils.FileUtils.exportXml(doc));
+        var back = new System.Xml.XmlDocument();
+        back.Load(Ui.Temp("eksport.xml"));
+        Assert.Equal("Łódź", back.DocumentElement.GetAttribute("city"));
     }
 }

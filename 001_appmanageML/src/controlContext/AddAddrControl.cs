@@ -298,8 +298,8 @@ namespace app_manageML.controlContext
             // Starts as an empty string rather than null.
             AllowMaxResetCMD = "";
         }
-        private List<string> readPlaceCollectionInfo;
-        private List<string> readPlaceCollectionSelect;
+        private List<string> readPlaceCollectionInfo = new List<string>();
+        private List<string> readPlaceCollectionSelect = new List<string>();
         /// <summary>
         /// binding source
         /// </summary>

@@ -243,7 +243,11 @@ namespace app_manageML.controlContext
                 tempSW.Dispose();
 
             }
-            storeImports();
+            if (!storeImports())
+            {
+                MessageBox.Show(storageUtils.Properties.LangTags.OperationNotSucc);
+                return;
+            }
             if (regainedCount != 0 || mismatchCount != 0)
             {
                 MessageBox.Show("Z całkowitej liczby " + allCount + " zapisanych dodano " + (addedCount + regainedCount) + " z tego " + regainedCount + " rekordy powtórzyły się (już zostały zapisane w przeszłości) oraz " + mismatchCount + " rekordów różniło się");
@@ -301,7 +305,7 @@ namespace app_manageML.controlContext
             {
                 byte[] fileBytes = FileUtilsLib.loadBytes(fi);
                 byte[] outArr = CryptoUtils.decryptAES_raw(fileBytes, CryptoUtils.getMD5Hash("IMPORTS_KEY_PLACEHOLDER"));
-                if (outArr == null || outArr.Length < 1 || Encoding.UTF8.GetString(outArr, 0, 32).StartsWith("encrypted"))
+                if (outArr == null || outArr.Length < 1 || Encoding.UTF8.GetString(outArr, 0, Math.Min(32, outArr.Length)).StartsWith("encrypted"))
                 {
                     outArr = CryptoUtils.decryptAES_raw(fileBytes, CryptoUtils.getMD5Hash("IMPORTS_KEY_PLACEHOLDER"));
                     return outArr;

@@ -40,14 +40,14 @@ namespace app_manageML.measuredDataProcess
         /// <summary>
         /// Average daily consumption: the absolute value difference over the absolute day
         /// difference. Example: readings 100 and 160, ten days apart, give 6 per day.
+        /// A missing or unreadable value or date gives NaN (no consumption), not a number.
         /// </summary>
         public double getConsumption(Dictionary<string, string> dict1, Dictionary<string, string> dict2, string devType1, string devType2, StringBuilder sb)
         {
             double cons = getConsumptionDiff(dict1, dict2, devType1, devType2);
             double  dt = getDateDiff(dict1, dict2, devType1, devType2);
-            // A same-day pair gives zero days, so a nonzero difference yields infinity and a zero
-            // one NaN.
-            return cons / dt; //do hodnoty na den
+            // A same-day pair counts as one day.
+            return dt < 0 ? double.NaN : cons / Math.Max(dt, 1); //do hodnoty na den
             
         }
 
@@ -73,9 +73,8 @@ namespace app_manageML.measuredDataProcess
             }
             catch (Exception)
             {
-                // Any missing key or unparsable date falls back to one day, so the result becomes
-                // the plain difference.
-                return 1;
+                // Any missing key or unparsable date gives no day count.
+                return -1;
             }
 
 
@@ -101,9 +100,8 @@ namespace app_manageML.measuredDataProcess
         }
             catch(Exception)
             {
-               // A failed lookup or parse makes the consumption zero rather than reporting an
-               // error.
-               return 0;
+               // A failed lookup or parse gives no consumption.
+               return double.NaN;
             }
         }
 

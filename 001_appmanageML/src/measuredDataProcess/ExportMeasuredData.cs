@@ -221,7 +221,7 @@ namespace app_manageML.measuredDataProcess
                                     StringBuilder sbmeasureType = new StringBuilder(devMO2.MeasureType);
                                     complementSize(sbmeasureType, 16);
                                     sb.Append(sbmeasureType + " ; ");
-                                    if (compareAddr(addrMO2, (AddressMO_Data) htAMO1[addr1devIdIdxFastSearch[devMO2.DeviceID]])){
+                                    if (addr1devIdIdxFastSearch.ContainsKey(devMO2.DeviceID) && compareAddr(addrMO2, (AddressMO_Data) htAMO1[addr1devIdIdxFastSearch[devMO2.DeviceID]])){
                                       double cons =  consVal.getConsumption(devMO2.MeasureValues,((DeviceMO_Data) htDO1[devMO2.DeviceID]).MeasureValues,
                                           devMO2.DeviceType, devMO2.DeviceType, sb);
                                       sb.Append(" ; spotreba: "
@@ -280,7 +280,7 @@ namespace app_manageML.measuredDataProcess
           while (fileInfo == null) {
             saveFileDialog.FileName = fileName;
             saveFileDialog.DefaultExt = "txt";
-            saveFileDialog.Filter = "Pliki tekstowe (*.txt)|*.txt|Wszystkie pliki (*,*)|*,*";
+            saveFileDialog.Filter = "Pliki tekstowe (*.txt)|*.txt|Wszystkie pliki (*.*)|*.*";
             DialogResult dres = saveFileDialog.ShowDialog();
             if (dres==DialogResult.OK && !String.IsNullOrEmpty(saveFileDialog.FileName)) {
                 fileInfo = new FileInfo(saveFileDialog.FileName);

@@ -48,7 +48,7 @@ namespace app_manageML.utils
       this.saveFileString.FileOk += new System.ComponentModel.CancelEventHandler(saveFile_decrypted);
       this.saveFileString.Title = "Plik docelowy (odszyfrowany)";
       this.saveFileString.DefaultExt = "txt";
-      this.saveFileString.Filter = "Pliki tekstowe (*.txt)|*.txt|Wszystkie pliki (*,*)|*,*";
+      this.saveFileString.Filter = "Pliki tekstowe (*.txt)|*.txt|Wszystkie pliki (*.*)|*.*";
       this.saveFileString.AddExtension = true;
     }
 

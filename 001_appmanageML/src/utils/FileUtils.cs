@@ -19,10 +19,13 @@ namespace app_manageML.utils
     public static bool exportXml(XmlDocument doc)
     {
       String toWrite = FileUtils.getStringFromXml(doc);
-      StreamWriter sr = new StreamWriter(AppControl.InstanceAC.FilePath + ".xml", false, System.Text.Encoding.Unicode);
-      sr.Write(toWrite);
-      sr.Flush();
-      sr.Close();
+      // UTF-8 as the declaration says; the text's own leading byte order mark is the file's
+      using (StreamWriter sr = new StreamWriter(AppControl.InstanceAC.FilePath + ".xml", false, new System.Text.UTF8Encoding(false)))
+      {
+        sr.Write(toWrite);
+        sr.Flush();
+        sr.Close();
+      }
 
       return true;
     }
