@@ -54,7 +54,16 @@ public class JobTests
             app.Menu("upladFileMI").PerformClick();
             Assert.Equal(@"Opole\Opole\Polna\1\0\1 - Jan Nowak", app.Tree.Nodes[0].Nodes[0].Nodes[0].Nodes[0].Nodes[0].Nodes[0].FullPath);
             Assert.Contains("00006002", App.Xml(app.Address(0)));
+
+            // a flat at the address element itself keeps its own devices, its subjects theirs
+            app.Tree.Nodes.Clear();
+            AppControl.InstanceAC.clearDeviIdAddrHT();
+            app.Tree.loadXmlData("<measure_list><measures city=\"Opole\"><address town=\"Opole\" street=\"Polna\" no=\"2\" stairway=\"0\" flat_no=\"1\" floor_no=\"0\" last_name=\"Kot\">"
+                + "<device id=\"00006101\" addrRF=\"1\" type=\"WM\" isAddrCoded=\"False\" /><subject flat_no=\"2\" floor_no=\"0\" last_name=\"Mak\">"
+                + "<device id=\"00006102\" addrRF=\"2\" type=\"WM\" isAddrCoded=\"False\" /></subject></address></measures></measure_list>");
+            Assert.Equal(new[] { "Kot 00006101", "Mak 00006102" }, app.Tree.getAddressMOList().Cast<AddressMO>().Select(a => a.LastName + " " + string.Join(" ", Devices(a).Cast<Control>().Select(d => (string)Ui.Get(d, "id")))).OrderBy(s => s));
         }, Ui.File(file));
+        Assert.Empty(Ui.Messages);
     }
 
     /// <summary>the save dialog's title names the city: each city goes to a file of its name</summary>
@@ -115,14 +124,17 @@ public class JobTests
             var closing = new FormClosingEventArgs(CloseReason.UserClosing, false);
             Ui.Call(app.Form, "OnFormClosing", closing);
             Assert.True(closing.Cancel);
+            closing = new FormClosingEventArgs(CloseReason.UserClosing, false);
+            Ui.Call(app.Form, "OnFormClosing", closing); // yes, but no password: not saved, the window stays
+            Assert.True(closing.Cancel);
             app.Menu("clearMI").PerformClick();
             Assert.Empty(app.Tree.Nodes);
             Assert.False(AppControl.InstanceAC.DataChanged);
             closing = new FormClosingEventArgs(CloseReason.UserClosing, false);
             Ui.Call(app.Form, "OnFormClosing", closing);
             Assert.False(closing.Cancel);
-        }, Ui.Cancel, Ui.Cancel, Ui.No);
-        Assert.Equal(new[] { LangTags.WishToSaveQ, LangTags.WishToSaveQ, LangTags.WishToSaveQ }, Ui.Messages);
+        }, Ui.Cancel, Ui.Cancel, Ui.Yes, Ui.Cancel, Ui.No);
+        Assert.Equal(new[] { LangTags.WishToSaveQ, LangTags.WishToSaveQ, LangTags.WishToSaveQ, LangTags.WishToSaveQ }, Ui.Messages);
     }
 
     [Fact]
@@ -196,7 +208,17 @@ public class JobTests
             editor.Text = "Nysa";
             Ui.Call(panel, "modifyTB_KeyUp", editor, new KeyEventArgs(Keys.Return));
             Assert.Equal("Nysa", ((TreeNode)Assert.Single(app.Tree.Nodes)).Text);
-        });
+
+            // a house number that is no number is refused: the record and its label stay
+            Label number = (Label)Ui.Get(panel, "streetNumLB");
+            Ui.Call(panel, "label_DoubleClick", number, EventArgs.Empty);
+            editor.Text = "dwa";
+            Ui.Call(panel, "modifyTB_KeyUp", editor, new KeyEventArgs(Keys.Return));
+            Assert.Equal("1", number.Text);
+            Assert.Equal(@"Nysa\Opole\Polna\1\0\1 - Jan Kowal", ((TreeNode)app.Address(0).Node).FullPath);
+            Assert.Contains("no=\"1\"", App.Xml(app.Address(0)));
+        }, Ui.Ok);
+        Assert.Equal(new[] { LangTags.HouseNumMustBeNaturalNumber }, Ui.Messages);
     }
 
     [Fact]

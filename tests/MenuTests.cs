@@ -171,6 +171,9 @@ public class MenuTests
         string text = File.ReadAllText(output);
         Assert.Contains("spotreba: 6 ;", text);
         Assert.Contains(" ; adresy nesouhlasi ; ", text);
+
+        Ui.Run(() => new App().Menu("computeConsumptionMI").PerformClick(), Ui.Cancel); // no first file: nothing more is asked
+        Assert.Empty(Ui.Messages);
     }
 }
 

@@ -51,6 +51,12 @@ public class ProgramTests
             InputAddrPanel iap = (InputAddrPanel)Ui.Get(app.Panel, "iap");
             Assert.Equal(AppContext.STR_FILL, iap.Town);
             Assert.Equal(AppContext.STR_FILL, iap.LastName);
+            app.Panel.addNewAddress(); // the prompts are no values
+            Assert.Single(app.Tree.getAddressMOList());
+
+            iap.setContent("Opole", "Grudzice", "Leśna", "8", "", "0", "5", "Ewa", "Kos", "00001234", "1234567890", "WM");
+            Assert.Equal(new[] { "Opole", "Grudzice", "Leśna", "8", "0", "5", "0", "Ewa", "Kos" }, iap.getAllValues());
+            Assert.Equal("00001234 1234567890 WM", iap.DeviceId + " " + iap.DeviceAddr + " " + iap.DeviceType);
         }, Ui.Ok, Ui.Ok);
         Assert.Equal(new[] { storageUtils.Properties.LangTags.HouseNumMustBeNaturalNumber, "Pole numer klatki może mieć maksymalnie 3 znaki" }, Ui.Messages);
     }
@@ -93,8 +99,8 @@ public class ProgramTests
             Assert.Contains("id=\"00009999\" addrRF=\"4000000001\" type=\"WM\" isAddrCoded=\"False\"", App.Xml(app.Address(0)));
             Assert.DoesNotContain("00009998", App.Xml(app.Address(0)));
         }, Ui.Click("Wprowadź ręcznie klucz radiowy"), Ui.Type("4000000001"),
-           Ui.Click("Wprowadź ręcznie klucz radiowy"), Ui.Type("123"), Ui.Ok, Ui.Cancel);
-        Assert.Equal(new[] { "Klucz radiowy musi mieć 10 cyfr" }, Ui.Messages);
+           Ui.Click("Wprowadź ręcznie klucz radiowy"), Ui.Type("12345abcde"), Ui.Ok, Ui.Type("123"), Ui.Ok, Ui.Cancel);
+        Assert.Equal(new[] { "Klucz radiowy musi mieć 10 cyfr", "Klucz radiowy musi mieć 10 cyfr" }, Ui.Messages);
     }
 
     [Fact]

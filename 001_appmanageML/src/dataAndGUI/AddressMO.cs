@@ -367,9 +367,9 @@ namespace app_manageML.dataAndGUI
                     if (answerNumer == "wprowadzklucz")
                     {
                         string key;
-                        // Repeats until the key is exactly 10 characters or the user cancels. Only
-                        // the length is checked, not the digits. A manually typed key is added
-                        // with isCoded false.
+                        // Repeats until the key is exactly 10 characters and a number the radio key
+                        // check takes (validateAddr), or the user cancels. A manually typed key is
+                        // added with isCoded false.
                         do
                         {
                             key = AddressMO.PromptKey.ShowDialog("Wpisz klucz radiowy", "");
@@ -379,10 +379,10 @@ namespace app_manageML.dataAndGUI
                             }
                             else
                             {
-                                if (key.Length != 10)
+                                if (key.Length != 10 || validateAddr(key) == null)
                                     MessageBox.Show("Klucz radiowy musi mieć 10 cyfr", "Błąd", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             }
-                        } while (key.Length != 10 && conditionAnulowanie == 0);
+                        } while ((key.Length != 10 || validateAddr(key) == null) && conditionAnulowanie == 0);
                         if (conditionAnulowanie == 0)
                         {
                             if (addDevice(id, key, type, null, isCoded))
@@ -1292,12 +1292,21 @@ namespace app_manageML.dataAndGUI
                 if ((e.KeyData == Keys.Return) && this.Controls.Contains(modifyTB) && (modifyTB.Text != null) && (!modifyTB.Text.Trim().Equals("")))
                 {
                     Label sourceLB = (Label)modifyTB.Source;
+                    string oldText = sourceLB.Text;
+                    TreeNodeWithMembers oldNode = addrMO.Node;
                     (sourceLB).Text = modifyTB.Text;
                     setString(sourceLB, modifyTB.Text);
                     this.Controls.Remove(modifyTB);
                     modifyTB.Source = null;
 
                     addrMO.Enabled = false;
+                    // The tree keeps a record whose new address exists already or is not valid
+                    // where it was: the edit is taken back.
+                    if (addrMO.Node == oldNode)
+                    {
+                        sourceLB.Text = oldText;
+                        setString(sourceLB, oldText);
+                    }
                 }
             }
 
@@ -1469,7 +1478,9 @@ namespace app_manageML.dataAndGUI
                 prompt.AcceptButton = confirmation;
                 prompt.CancelButton = cancel;
                 prompt.ControlBox = false;
-                if (prompt.ShowDialog() != DialogResult.OK)
+                DialogResult ret = prompt.ShowDialog();
+                prompt.Dispose();
+                if (ret != DialogResult.OK)
                     {
                         return "wprowadzklucz";
                     }
@@ -1508,9 +1519,11 @@ namespace app_manageML.dataAndGUI
                 prompt.AcceptButton = confirmation;
                 prompt.ControlBox = false;
                 DialogResult ret = prompt.ShowDialog();
+                string key = textBox.Text;
+                prompt.Dispose();
                 if (ret == DialogResult.OK)
                 {
-                    return textBox.Text;
+                    return key;
                 }
                 return "false";
             }

@@ -26,9 +26,9 @@ namespace app_manageML.dataAndGUI
         private TextBox flatNumTB;
         private TextBox firstNameTB;
         private TextBox lastNameTB;
-        private TextBox deviceIdTB;
-        private TextBox deviceAddrTB;
-        private TextBox deviceTypeTB;
+        private TextBox deviceIdTB = new TextBox();
+        private TextBox deviceAddrTB = new TextBox();
+        private TextBox deviceTypeTB = new TextBox();
         private Label cityLB;
         private Label townLB;
         private Label streetNameLB;
@@ -338,27 +338,27 @@ namespace app_manageML.dataAndGUI
         }
         /// <summary>
         /// Returns null if a required field was empty, and writes the fill prompt into that field
-        /// so the user sees which field is missing.
+        /// so the user sees which field is missing; a field still holding the prompt counts as empty.
         /// </summary>
         public string[] getAllValues()
         {
             bool formatGood = true;
-            if (cityTB.Text == null || cityTB.Text == "")
+            if (cityTB.Text == null || cityTB.Text == "" || cityTB.Text == AppContext.STR_FILL)
             {
                 cityTB.Text = AppContext.STR_FILL;
                 formatGood = false;
             }
-            if (townTB.Text == null || townTB.Text == "")
+            if (townTB.Text == null || townTB.Text == "" || townTB.Text == AppContext.STR_FILL)
             {
                 townTB.Text = AppContext.STR_FILL;
                 formatGood = false;
             }
-            if (streetNameTB.Text == null || streetNameTB.Text == "")
+            if (streetNameTB.Text == null || streetNameTB.Text == "" || streetNameTB.Text == AppContext.STR_FILL)
             {
                 streetNameTB.Text = AppContext.STR_FILL;
                 formatGood = false;
             }
-            if (streetNumTB.Text == null || streetNumTB.Text == "")
+            if (streetNumTB.Text == null || streetNumTB.Text == "" || streetNumTB.Text == AppContext.STR_FILL)
             {
                 streetNumTB.Text = AppContext.STR_FILL;
                 formatGood = false;
@@ -370,6 +370,8 @@ namespace app_manageML.dataAndGUI
             }
             // A last name is required only when the flat number is empty too, so either value
             // identifies the occupant.
+            if (lastNameTB.Text == AppContext.STR_FILL)
+                lastNameTB.Text = "";
             if (lastNameTB.Text == "" && flatNumTB.Text == "")
             {
                 lastNameTB.Text = AppContext.STR_FILL;

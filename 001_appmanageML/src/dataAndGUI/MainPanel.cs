@@ -138,7 +138,15 @@ namespace app_manageML.dataAndGUI
 			splitContainer1.Panel2.Controls.Add(initRighPanel());
 
 			this.Controls.Add(splitContainer1);
-			String x = GetRadioNumberP("CLIENT_ID_PLACEHOLDER", "2000024", "PASSWORD_PLACEHOLDER");
+			String x = null;
+			try
+			{
+				x = GetRadioNumberP("CLIENT_ID_PLACEHOLDER", "2000024", "PASSWORD_PLACEHOLDER");
+			}
+			catch (Exception)
+			{
+				// no key database: runTestConnection shows it
+			}
 			
 
 			runTestConnection();
@@ -413,6 +421,10 @@ namespace app_manageML.dataAndGUI
 							
 							AppControl.InstanceAC.FileSaveInfo.setFilePath(cityName, path);
 						}
+						else
+						{
+							return false;
+						}
 					}
 					else
 					{
@@ -634,7 +646,8 @@ namespace app_manageML.dataAndGUI
 				if (tempDR == DialogResult.Yes)
 				{
 					storedDataToFile();
-					return true;
+					// a save that failed or was cancelled leaves the data changed
+					return !AppControl.InstanceAC.DataChanged;
 				}
 				else if (tempDR == DialogResult.No)
 				{
@@ -755,7 +768,12 @@ namespace app_manageML.dataAndGUI
 				else
 				{
 					MessageBox.Show(storageUtils.Properties.LangTags.FileCannotBeOpen);
+					return;
 				}
+			}
+			else
+			{
+				return;
 			}
         	
 			tempDR = openLoadDataFD.ShowDialog();

@@ -260,7 +260,8 @@ namespace app_manageML.dataAndGUI
             {
                 tnwm.addMember(addrMO);
                 // Re-homing a record relies on this handler: turning Enabled off moves the record
-                // to the node that matches its current address values.
+                // to the node that matches its current address values. Subscribed once a record.
+                addrMO.EnabledChanged -= new EventHandler(addrMO_EnabledChanged);
                 addrMO.EnabledChanged += new EventHandler(addrMO_EnabledChanged);
             }
         }
@@ -415,7 +416,8 @@ namespace app_manageML.dataAndGUI
             XmlNodeList deviceNodes;
 
             string device_id, adderRF, type;
-            deviceNodes = ((XmlElement)n1).GetElementsByTagName("device");
+            // Only the element's own devices: a nested subject holds its devices itself.
+            deviceNodes = ((XmlElement)n1).SelectNodes("device");
             string rp;
             bool isAddrCoded = false;
             String idOld;
@@ -469,9 +471,9 @@ namespace app_manageML.dataAndGUI
         }
 
         /// <summary>
-        /// When a record is disabled, it is detached, its emptiest ancestor branch is pruned, and
-        /// it is re-attached under a path built from its current address values. Enabled is then
-        /// set back on. A record disabled with its window (a modal dialog disables every open
+        /// When a record is disabled, it is detached, re-attached under a path built from its current
+        /// address values (or where it was, when that address exists already or is not valid), and
+        /// its emptiest old ancestor branch is pruned. Enabled is then set back on. A record disabled with its window (a modal dialog disables every open
         /// window) stays where it is.
         /// </summary>
         private void addrMO_EnabledChanged(Object obj, EventArgs ea)
@@ -480,6 +482,7 @@ namespace app_manageML.dataAndGUI
             {
                 TreeNodeWithMembers tnwm = ((AddressMO)obj).Node;
                 tnwm.removeFromMembers((AddressMO)obj);
+                addAddressMO(checkAndGetNode(((AddressMO)obj).AddrParametersLB) ?? tnwm, (AddressMO)obj);
 
                 // The emptiest branch, up to the city, is removed from its own parent.
                 if (((TreeNodeWithMembers)tnwm.Parent.Parent.Parent.Parent.Parent).getMembers().Count == 0)
@@ -495,7 +498,6 @@ namespace app_manageML.dataAndGUI
                 else if (tnwm.getMembers().Count == 0)
                     tnwm.Remove();
 
-                addAddressMO(checkAndGetNode(((AddressMO)obj).AddrParametersLB), (AddressMO)obj);
                 ((AddressMO)obj).Enabled = true;
 
             }
