@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -77,6 +80,7 @@ public class LibraryTests
 
         Assert.True(EmailSend.Instance.sendTestEmail(info));
         string mail = server.Received();
+        Assert.True(mail.IndexOf("STARTTLS") >= 0 && mail.IndexOf("STARTTLS") < mail.IndexOf("AUTH"), "login before the connection was encrypted");
         Assert.Contains("RCPT TO:<biuro@example.org>", mail);
         Assert.Contains("Odczyty - test email", mail);
 
@@ -92,9 +96,19 @@ public class LibraryTests
     }
 }
 
-/// <summary>a minimal SMTP server on 127.0.0.1 that accepts messages and keeps the dialogue</summary>
+/// <summary>
+/// a minimal SMTP server on 127.0.0.1 that offers STARTTLS (a self-signed localhost certificate,
+/// which these tests alone trust), accepts messages and keeps the dialogue
+/// </summary>
 class SmtpListener
 {
+    private static readonly X509Certificate2 certificate = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "smtp-localhost.pfx"), "test");
+
+    static SmtpListener()
+    {
+        ServicePointManager.ServerCertificateValidationCallback = (s, cert, chain, errors) => errors == SslPolicyErrors.None || cert.GetCertHashString() == certificate.Thumbprint;
+    }
+
     private readonly TcpListener listener = Bind();
     private readonly StringBuilder log = new StringBuilder();
     private readonly ManualResetEventSlim got = new ManualResetEventSlim();
@@ -135,8 +149,8 @@ class SmtpListener
         while (true)
         {
             using (TcpClient client = listener.AcceptTcpClient())
-            using (var stream = client.GetStream())
             {
+                Stream stream = client.GetStream();
                 var reader = new StreamReader(stream, Encoding.ASCII);
                 var writer = new StreamWriter(stream, Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
                 writer.WriteLine("220 localhost");
@@ -149,7 +163,16 @@ class SmtpListener
                     if (data) { if (line == ".") { data = false; writer.WriteLine("250 queued"); } continue; }
                     string cmd = line.ToUpperInvariant();
                     if (auth > 0) { writer.WriteLine(auth++ == 1 ? "334 UGFzc3dvcmQ6" : "235 ok"); if (auth > 2) auth = 0; continue; }
-                    if (cmd.StartsWith("EHLO")) { writer.WriteLine("250-localhost"); writer.WriteLine("250 AUTH LOGIN"); }
+                    if (cmd.StartsWith("EHLO")) { writer.WriteLine("250-localhost"); writer.WriteLine("250-STARTTLS"); writer.WriteLine("250 AUTH LOGIN"); }
+                    else if (cmd.StartsWith("STARTTLS"))
+                    {
+                        writer.WriteLine("220 ready");
+                        var tls = new SslStream(stream);
+                        tls.AuthenticateAsServer(certificate, false, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12, false);
+                        stream = tls;
+                        reader = new StreamReader(stream, Encoding.ASCII);
+                        writer = new StreamWriter(stream, Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
+                    }
                     else if (cmd.StartsWith("AUTH")) { auth = 1; writer.WriteLine("334 VXNlcm5hbWU6"); }
                     else if (cmd.StartsWith("DATA")) { data = true; writer.WriteLine("354 go on"); }
                     else if (cmd.StartsWith("QUIT")) { writer.WriteLine("221 bye"); break; }

@@ -59,7 +59,8 @@ namespace EmailUtilsMy
             var smtpClient = new Higuchi.Net.Smtp.SmtpClient();
             smtpClient.ServerName = destinationEmailInfo.SmtpServer;
             smtpClient.Port = destinationEmailInfo.Port;
-            smtpClient.Ssl = false;
+            // the login and password go only over an encrypted connection
+            smtpClient.Ssl = true;
             smtpClient.UserName = destinationEmailInfo.Login;
             smtpClient.Password = destinationEmailInfo.Password;
             smtpClient.AuthenticateMode = AuthMode;
