@@ -155,6 +155,8 @@ public class MenuTests
 
         Ui.Run(() => new App().Menu("fullConversionOutputFileMI").PerformClick(), Ui.File(data), Ui.Type("zlehaslo"), Ui.Ok, Ui.Ok);
         Assert.Equal(LangTags.FileCouldNotBeLoaded, Ui.Messages[1]);
+        Ui.Run(() => new App().Menu("fullConversionOutputFileMI").PerformClick(), Ui.File(output), Ui.Type("haslo1"), Ui.Ok, Ui.Ok); // a text file
+        Assert.Equal(LangTags.FileCouldNotBeLoaded, Ui.Messages[1]);
     }
 
     [Fact]

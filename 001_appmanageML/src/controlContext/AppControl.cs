@@ -623,7 +623,16 @@ namespace app_manageML.controlContext
         {
             MeasuredData measDatLoc = new MeasuredData();
             byte[] encrypted = FileUtilsLib.loadBytes(fi);
-            byte[] decrypted = CryptoUtils.decryptAES_raw(encrypted, this.password);
+            byte[] decrypted;
+            try
+            {
+                decrypted = CryptoUtils.decryptAES_raw(encrypted, this.password);
+            }
+            catch (CryptographicException) // not an encrypted data file
+            {
+                MessageBox.Show(storageUtils.Properties.LangTags.LoadingNotSucc + ". " + storageUtils.Properties.LangTags.ProbablyBecauseOfWrongPassOrDamagedFileP);
+                return null;
+            }
             using (BinaryReader reader = new BinaryReader(new MemoryStream(decrypted)))
             {
                 byte initByte = reader.ReadByte();
