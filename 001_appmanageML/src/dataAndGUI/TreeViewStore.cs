@@ -471,10 +471,11 @@ namespace app_manageML.dataAndGUI
         }
 
         /// <summary>
-        /// When a record is disabled, it is detached, re-attached under a path built from its current
-        /// address values (or where it was, when that address exists already or is not valid), and
-        /// its emptiest old ancestor branch is pruned. Enabled is then set back on. A record disabled with its window (a modal dialog disables every open
-        /// window) stays where it is.
+        /// When a record is disabled, it is detached, re-attached under a path built from its
+        /// current address values (or where it was, when that address exists already or is not
+        /// valid), and its emptiest old ancestor branch is pruned. Enabled is then set back on. A
+        /// record disabled with its window (a modal dialog disables every open window) stays where
+        /// it is.
         /// </summary>
         private void addrMO_EnabledChanged(Object obj, EventArgs ea)
         {

@@ -40,7 +40,7 @@ namespace app_manageML.measuredDataProcess
         /// <summary>
         /// Average daily consumption: the absolute value difference over the absolute day
         /// difference. Example: readings 100 and 160, ten days apart, give 6 per day.
-        /// A missing or unreadable value or date gives NaN (no consumption), not a number.
+        /// A missing or unreadable value or date gives NaN: no consumption is computed.
         /// </summary>
         public double getConsumption(Dictionary<string, string> dict1, Dictionary<string, string> dict2, string devType1, string devType2, StringBuilder sb)
         {
