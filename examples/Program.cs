@@ -21,7 +21,7 @@ static class Program
         return 2;
     }
 
-    /// <summary>002: a snapshot (one device reading, no addresses) written by SerializeMethods and read back</summary>
+    /// <summary>DataSerializeMy_Lib: a snapshot (one device reading, no addresses) written by SerializeMethods and read back</summary>
     static void Snapshot()
     {
         var stream = new MemoryStream();
@@ -45,7 +45,7 @@ static class Program
                 Console.WriteLine(device.DeviceID + " " + device.DeviceType + " " + device.DateTimeO.ToString("yyyy-MM-dd") + " " + value.Key + "=" + value.Value);
     }
 
-    /// <summary>003: an e-mail with a data attachment through EmailSend</summary>
+    /// <summary>EmailUtilsMy: an e-mail with a data attachment through EmailSend</summary>
     static bool Email(string host, short port)
     {
         var info = new DestinationEmailInfo { SmtpServer = host, MsgSubject = "Odczyty", MsgBody = "Odczyty w załączniku" };
@@ -57,7 +57,7 @@ static class Program
         return sent;
     }
 
-    /// <summary>004: the installation checks; each asks for its confirmation code in a window</summary>
+    /// <summary>confirmInstall.InstallerLib: the installation checks; each asks for its confirmation code in a window</summary>
     static void Install()
     {
         Console.WriteLine("validateInstall: " + ValidateInstall.validateInstall());

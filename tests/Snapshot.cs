@@ -3,7 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 
 /// <summary>
-/// Writes a readings snapshot in the 002 format (devices, addresses, locations), as the
+/// Writes a readings snapshot in the DataSerializeMy_Lib format (devices, addresses, locations), as the
 /// measuring app does; the library's own classes can only be read from such a stream.
 /// </summary>
 static class Snapshot
