@@ -33,21 +33,21 @@ namespace app_manageML {
         private System.ComponentModel.IContainer components;
         MainPanel mp;
         private MainMenu mainMenu;
-        private MenuItem menuItem1;
-        private MenuItem editMenuItem;
+        private MenuItem fileMenuItem;
+        private MenuItem radioKeysMenuItem;
         private MenuItem helpMenuItem;
         private MenuItem removeSelectedMI;
 
         private MenuItem editEmailInfoMI;
 
         private MenuItem dataMI;
-        private MenuItem upladFileMI;
-        private MenuItem upladEncryptedFileMI;
+        private MenuItem uploadFileMI;
+        private MenuItem uploadEncryptedFileMI;
         private MenuItem exportPlainTextMI;
         private MenuItem exportMI;
         private MenuItem exportAsMI;
         private MenuItem clearMI;
-        private MenuItem codedAddrMenuItem;
+        private MenuItem toolsMenuItem;
         private MenuItem exportCodedAddrMI;
         private MenuItem checkCodedAddrMI;
         private MenuItem listUnCodedAddrMI;
@@ -372,16 +372,16 @@ namespace app_manageML {
             this.mainMenu = new System.Windows.Forms.MainMenu();
 
             // 
-            // menuItem1
+            // fileMenuItem
             // 
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
-            this.menuItem1.Text = "Plik";
+            this.fileMenuItem = new System.Windows.Forms.MenuItem();
+            this.fileMenuItem.Text = "Plik";
 
             // 
-            // editMenuItem
+            // radioKeysMenuItem
             // 
-            this.editMenuItem = new System.Windows.Forms.MenuItem();
-            this.editMenuItem.Text = "Klucze radiowe";
+            this.radioKeysMenuItem = new System.Windows.Forms.MenuItem();
+            this.radioKeysMenuItem.Text = "Klucze radiowe";
 
             // 
             // removeSelectedMI
@@ -405,18 +405,18 @@ namespace app_manageML {
 
 
             // 
-            // upladFileMI (XML)
+            // uploadFileMI (XML)
             // 
-            this.upladFileMI = new System.Windows.Forms.MenuItem();
-            this.upladFileMI.Text = properties.LangTags.OpenXml;
-            this.upladFileMI.Click += new System.EventHandler(this.loadXml_Click);
+            this.uploadFileMI = new System.Windows.Forms.MenuItem();
+            this.uploadFileMI.Text = properties.LangTags.OpenXml;
+            this.uploadFileMI.Click += new System.EventHandler(this.loadXml_Click);
 
             // 
-            // upladEncryptedFileMI
+            // uploadEncryptedFileMI
             // 
-            this.upladEncryptedFileMI = new System.Windows.Forms.MenuItem();
-            this.upladEncryptedFileMI.Text = properties.LangTags.Open;
-            this.upladEncryptedFileMI.Click += new System.EventHandler(mp.loadEncryptedXml_Click);
+            this.uploadEncryptedFileMI = new System.Windows.Forms.MenuItem();
+            this.uploadEncryptedFileMI.Text = properties.LangTags.Open;
+            this.uploadEncryptedFileMI.Click += new System.EventHandler(mp.loadEncryptedXml_Click);
 
 
 
@@ -442,10 +442,10 @@ namespace app_manageML {
             this.clearMI.Click += new System.EventHandler(mp.clear_Click);
 
             // 
-            // codedAddressMI
+            // toolsMenuItem
             // 
-            this.codedAddrMenuItem = new System.Windows.Forms.MenuItem();
-            this.codedAddrMenuItem.Text = "Narzędzia";
+            this.toolsMenuItem = new System.Windows.Forms.MenuItem();
+            this.toolsMenuItem.Text = "Narzędzia";
 
             // 
             // checkCodedAddressMI
@@ -495,7 +495,7 @@ namespace app_manageML {
             // 
             this.decryptFileMI = new System.Windows.Forms.MenuItem();
             this.decryptFileMI.Text = "ODK";
-            this.decryptFileMI.Click += new System.EventHandler(mp.decryptFile_Click2);
+            this.decryptFileMI.Click += new System.EventHandler(mp.decryptFileShortened_Click);
 
             // 
             // loadDataFileMI
@@ -609,33 +609,33 @@ namespace app_manageML {
             this.processDataFileMI.MenuItems.Add(this.fullConversionOutputFileMI);
             this.processDataFileMI.MenuItems.Add(this.computeConsumptionMI);
 
-            this.codedAddrMenuItem.MenuItems.Add(this.loadDataFileMI);
-            this.codedAddrMenuItem.MenuItems.Add(this.decryptFileMI);
-            this.codedAddrMenuItem.MenuItems.Add(this.removeSelectedMI);
-            this.codedAddrMenuItem.MenuItems.Add(this.editEmailInfoMI);
-            this.codedAddrMenuItem.MenuItems.Add(this.toggleAllowPlainTextSaveMeasureAppMI);
-            this.editMenuItem.MenuItems.Add(this.checkCodedAddrMI);
-            this.editMenuItem.MenuItems.Add(this.listUnCodedAddrMI);
-            this.editMenuItem.MenuItems.Add(this.importCodedAddrMI);
-            this.editMenuItem.MenuItems.Add(this.exportCodedAddrMI);
-            this.editMenuItem.MenuItems.Add(this.clearImportsMI);
+            this.toolsMenuItem.MenuItems.Add(this.loadDataFileMI);
+            this.toolsMenuItem.MenuItems.Add(this.decryptFileMI);
+            this.toolsMenuItem.MenuItems.Add(this.removeSelectedMI);
+            this.toolsMenuItem.MenuItems.Add(this.editEmailInfoMI);
+            this.toolsMenuItem.MenuItems.Add(this.toggleAllowPlainTextSaveMeasureAppMI);
+            this.radioKeysMenuItem.MenuItems.Add(this.checkCodedAddrMI);
+            this.radioKeysMenuItem.MenuItems.Add(this.listUnCodedAddrMI);
+            this.radioKeysMenuItem.MenuItems.Add(this.importCodedAddrMI);
+            this.radioKeysMenuItem.MenuItems.Add(this.exportCodedAddrMI);
+            this.radioKeysMenuItem.MenuItems.Add(this.clearImportsMI);
 
-            this.menuItem1.MenuItems.Add(this.upladEncryptedFileMI);
-            this.menuItem1.MenuItems.Add(this.upladFileMI);
-            this.menuItem1.MenuItems.Add("-");
-            this.menuItem1.MenuItems.Add(this.exportMI);
-            this.menuItem1.MenuItems.Add(this.exportAsMI);
-            this.menuItem1.MenuItems.Add("-");
-            this.menuItem1.MenuItems.Add(this.clearMI);
-            this.menuItem1.MenuItems.Add("-");
-            this.menuItem1.MenuItems.Add(this.closeMI);
+            this.fileMenuItem.MenuItems.Add(this.uploadEncryptedFileMI);
+            this.fileMenuItem.MenuItems.Add(this.uploadFileMI);
+            this.fileMenuItem.MenuItems.Add("-");
+            this.fileMenuItem.MenuItems.Add(this.exportMI);
+            this.fileMenuItem.MenuItems.Add(this.exportAsMI);
+            this.fileMenuItem.MenuItems.Add("-");
+            this.fileMenuItem.MenuItems.Add(this.clearMI);
+            this.fileMenuItem.MenuItems.Add("-");
+            this.fileMenuItem.MenuItems.Add(this.closeMI);
 
               //
               // mainMenu
               //
-            this.mainMenu.MenuItems.Add(this.menuItem1);
-            this.mainMenu.MenuItems.Add(this.codedAddrMenuItem);
-            this.mainMenu.MenuItems.Add(this.editMenuItem);
+            this.mainMenu.MenuItems.Add(this.fileMenuItem);
+            this.mainMenu.MenuItems.Add(this.toolsMenuItem);
+            this.mainMenu.MenuItems.Add(this.radioKeysMenuItem);
             this.mainMenu.MenuItems.Add(this.processDataFileMI);
             this.mainMenu.MenuItems.Add(this.showMI);
             

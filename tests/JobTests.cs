@@ -51,7 +51,7 @@ public class JobTests
         Ui.Run(() =>
         {
             var app = new App();
-            app.Menu("upladFileMI").PerformClick();
+            app.Menu("uploadFileMI").PerformClick();
             Assert.Equal(@"Opole\Opole\Polna\1\0\1 - Jan Nowak", app.Tree.Nodes[0].Nodes[0].Nodes[0].Nodes[0].Nodes[0].Nodes[0].FullPath);
             Assert.Contains("00006002", App.Xml(app.Address(0)));
 

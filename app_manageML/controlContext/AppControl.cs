@@ -80,7 +80,7 @@ namespace app_manageML.controlContext
             fileSaveInfo = new AppContext.FileSaveInfo();
             fileSaveInfo.init();
             setCurrentWorkingDirectory();
-            propertiesCrap();
+            initProperties();
             AppContext.InstanceACtx.ImpStatUpdateFI = new FileInfo(FileUtilsLib.prepareManageDocFold().FullName + Path.DirectorySeparatorChar + AppContext.STR__FILE_IMPORTS_UPDATE);
             AppContext.InstanceACtx.ImpStatActualFI = new FileInfo(FileUtilsLib.prepareManageDocFold().FullName + Path.DirectorySeparatorChar + AppContext.STR__FILE_IMPORTS_CURRENT);
             importsD = loadImports();
@@ -103,7 +103,7 @@ namespace app_manageML.controlContext
             }
         }
 
-        private void propertiesCrap()
+        private void initProperties()
         {
             FileInfo fi_orig = new FileInfo(FileUtilsContext.CurrentWorkingFolder + Path.DirectorySeparatorChar + "measureAppCfg.xml");
             FileInfo fi_asoc = new FileInfo(FileUtilsContext.AppWorkingDir + Path.DirectorySeparatorChar + fi_orig.Name);
@@ -764,8 +764,8 @@ namespace app_manageML.controlContext
       
         public void exportReduced_Click(string fileName)
         {
-            string kopenB64_2File = ExportMeasuredData.reducedMeasureToSingleFile(measuredData, fileName);
-            if (string.IsNullOrEmpty(kopenB64_2File))
+            string exportedText = ExportMeasuredData.reducedMeasureToSingleFile(measuredData, fileName);
+            if (string.IsNullOrEmpty(exportedText))
             {
                 MessageBox.Show(storageUtils.Properties.LangTags.ExportNotSucc);
             }
@@ -774,7 +774,7 @@ namespace app_manageML.controlContext
                 tempDR = MessageBox.Show(storageUtils.Properties.LangTags.ExportSucc + " " + fileName + "\r\n\r\n" + storageUtils.Properties.LangTags.WishToDisplayDecryptedDataQ, storageUtils.Properties.LangTags.Notification1, MessageBoxButtons.YesNo);
                 if (tempDR == DialogResult.Yes)
                 {
-                    AppControl.InstanceAC.displayDataGV(kopenB64_2File);
+                    AppControl.InstanceAC.displayDataGV(exportedText);
                 }
             }
 

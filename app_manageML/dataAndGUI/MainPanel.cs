@@ -49,7 +49,7 @@ namespace app_manageML.dataAndGUI
 		private InputAddrPanel iap;
 		private ComboBox readPlaceCB;
 		private Label readPlaceLB;
-		private Label codedAdressLB;
+		private Label codedAddressLB;
 		private Label onlineLB;
 
 		private OpenFileDialog openNewAddrFD;
@@ -82,7 +82,7 @@ namespace app_manageML.dataAndGUI
 		
 		public void setTitle(string title)
 		{
-			codedAdressLB.Text = title;
+			codedAddressLB.Text = title;
 		}
 		
 		private void initPanel()
@@ -116,11 +116,11 @@ namespace app_manageML.dataAndGUI
 			readPlaceLB.Text = "Uwagi o miejscu odczytu U.M.0.";
 			readPlaceLB.Location = new System.Drawing.Point(850, 10);
 			
-			codedAdressLB = new Label();
+			codedAddressLB = new Label();
 			Font f = new Font("", 11, FontStyle.Regular);
-			codedAdressLB.Font = f;
-			codedAdressLB.Location = new System.Drawing.Point(850, 50);
-			codedAdressLB.AutoSize = true;
+			codedAddressLB.Font = f;
+			codedAddressLB.Location = new System.Drawing.Point(850, 50);
+			codedAddressLB.AutoSize = true;
 			
 			onlineLB = new Label();
 			onlineLB.Font = f;
@@ -135,7 +135,7 @@ namespace app_manageML.dataAndGUI
 
 			splitContainer1.SplitterDistance = 30;
 			splitContainer1.Panel1.Controls.Add(initPanelTV());
-			splitContainer1.Panel2.Controls.Add(initRighPanel());
+			splitContainer1.Panel2.Controls.Add(initRightPanel());
 
 			this.Controls.Add(splitContainer1);
 			String x = null;
@@ -152,7 +152,7 @@ namespace app_manageML.dataAndGUI
 			runTestConnection();
 			
 			top.Controls.Add(onlineLB);
-			top.Controls.Add(codedAdressLB);
+			top.Controls.Add(codedAddressLB);
 			top.Controls.Add(iap);
 			this.Controls.Add(top);
 			this.ResumeLayout(false);
@@ -173,7 +173,7 @@ namespace app_manageML.dataAndGUI
 			openLoadDataFD = new OpenFileDialog();
 			
 			
-			openNewAddrFD.FileOk += (new System.ComponentModel.CancelEventHandler(newCoddedAddrFile_FileOk));
+			openNewAddrFD.FileOk += (new System.ComponentModel.CancelEventHandler(newCodedAddrFile_FileOk));
 
 		}
 		
@@ -228,7 +228,7 @@ namespace app_manageML.dataAndGUI
 			return leftTV;
 		}
 		
-		private Panel initRighPanel()
+		private Panel initRightPanel()
 		{
 			rightP = new Panel();
 			rightP.Dock = DockStyle.Fill;
@@ -315,17 +315,17 @@ namespace app_manageML.dataAndGUI
 		
         public void editEmailInfo_Click (Object obj, EventArgs ea)
         {
-			SaveEmailInfoDelegate outerZero = new SaveEmailInfoDelegate(AppControl.InstanceAC.saveEditEmailInfoForm);
-			SendTestEmailDelegate outerOne = new SendTestEmailDelegate(AppControl.InstanceAC.sendTestEmail);
-			ReloadAndChangeActivenessDelegate outerTwo =
+			SaveEmailInfoDelegate saveEmailInfoDelegate = new SaveEmailInfoDelegate(AppControl.InstanceAC.saveEditEmailInfoForm);
+			SendTestEmailDelegate sendTestEmailDelegate = new SendTestEmailDelegate(AppControl.InstanceAC.sendTestEmail);
+			ReloadAndChangeActivenessDelegate reloadAndChangeActivenessDelegate =
 				new ReloadAndChangeActivenessDelegate(AppControl.InstanceAC.activateOrDeactivateEmailSending);
         	
-			EmailInfoEdit eie = new EmailInfoEdit(outerZero, outerOne, outerTwo, AppContext.InstanceACtx.DestinationEmailInfo);
+			EmailInfoEdit eie = new EmailInfoEdit(saveEmailInfoDelegate, sendTestEmailDelegate, reloadAndChangeActivenessDelegate, AppContext.InstanceACtx.DestinationEmailInfo);
 			
 			eie.Show();
         }
 
-		public void setPassord_Click (Object obj, EventArgs ea)
+		public void setPassword_Click (Object obj, EventArgs ea)
 		{
 			AppControl.InstanceAC.setPasswordBox(null);
 		}
@@ -348,15 +348,15 @@ namespace app_manageML.dataAndGUI
 				
 				if (!String.IsNullOrEmpty(enteredPass))
 				{
-					String xml1 = FileUtils.getCodedFile(openLoadCodedAddrFD.FileName);
+					String xml = FileUtils.getCodedFile(openLoadCodedAddrFD.FileName);
 					
 					AppControl.InstanceAC.setInitDir(openLoadCodedAddrFD.FileName);
 					
-					if (!String.IsNullOrEmpty(xml1) && xml1.StartsWith("<?xml", StringComparison.InvariantCultureIgnoreCase))
+					if (!String.IsNullOrEmpty(xml) && xml.StartsWith("<?xml", StringComparison.InvariantCultureIgnoreCase))
 					{
 						AppControl.InstanceAC.FilePath = openLoadCodedAddrFD.FileName;
 						
-						leftTV.loadXmlData(xml1);
+						leftTV.loadXmlData(xml);
 					}
 					else
 					{
@@ -542,7 +542,7 @@ namespace app_manageML.dataAndGUI
 			AppControl.InstanceAC.bringToFrontDGV();
         }
         
-        public void decryptFile_Click2 (Object obj, EventArgs ea)
+        public void decryptFileShortened_Click (Object obj, EventArgs ea)
         {
 			Microsoft.Win32.RegistryKey EncryptedKey = 
 			Microsoft.Win32.Registry.CurrentUser.CreateSubKey("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\EncryptedDate");
@@ -695,10 +695,10 @@ namespace app_manageML.dataAndGUI
 			
 			form1.setTitle(fPath);
 			
-			String xml1 = FileUtils.getFileContent(fPath); 
+			String xml = FileUtils.getFileContent(fPath); 
 			
 			AppControl.InstanceAC.Password = null;			
-			leftTV.loadXmlData(xml1);
+			leftTV.loadXmlData(xml);
         }
         
         public void loadMeasuredData_Event(Object obj, EventArgs ea)
@@ -829,7 +829,7 @@ namespace app_manageML.dataAndGUI
 			storedDataToFile();	
 		}
 		
-		private void newCoddedAddrFile_FileOk(Object obj, EventArgs ea)
+		private void newCodedAddrFile_FileOk(Object obj, EventArgs ea)
 		{
 			String fName = ((OpenFileDialog)obj).FileName;
 			AppControl.InstanceAC.importNewData(fName);

@@ -43,21 +43,16 @@ namespace app_manageML.dataAndGUI
             ArrayList listDoc = new ArrayList();
             XmlDocument doc;
             XmlElement node;
-            string tnc_String = null;
-            TreeNodeWithMembers tnc;
             AddressMO am;
 
             // Each root node is one city and yields one separate XmlDocument, so the returned list
             // holds one document per city, in root order.
-            foreach (TreeNodeWithMembers tnc_AUX in this.Nodes)
+            foreach (TreeNodeWithMembers tnc in this.Nodes)
             {
-                tnc = tnc_AUX;
                 listAddr.AddRange(tnc.getMembers());
 
-                tnc_String = tnc.Text;
-
                 doc = new XmlDocument();
-                node = initXmlDoc(doc, tnc_String);
+                node = initXmlDoc(doc, tnc.Text);
 
                 // The email element is written only when destination info is set, and it goes
                 // ahead of the address records under the same measures element.
@@ -166,7 +161,7 @@ namespace app_manageML.dataAndGUI
             TreeNodeCollection tnc = this.Nodes;
             TreeNode[] tnaArrH = null;
             TreeNode tna = null;
-            string onTemp = values[NODES_DEPTH_LAST];
+            string flatNum = values[NODES_DEPTH_LAST];
             // The flat label shows flat, first name and last name, e.g. "12 - Jan Kowalski", so
             // two flats with the same number but different tenants get separate nodes.
             values[NODES_DEPTH_LAST] += " - " + values[NODES_DEPTH_LAST + 2] + " " + values[NODES_DEPTH_LAST + 3];
@@ -178,7 +173,7 @@ namespace app_manageML.dataAndGUI
                     throw new Exception("node has more childs of a key-name 1");
                 else if (tnaArrH.Length == 0)
                 {
-                    tna = continueNewTreeView(tnc, values, i, onTemp);
+                    tna = continueNewTreeView(tnc, values, i, flatNum);
                     break;
                 }
                 else
@@ -203,7 +198,7 @@ namespace app_manageML.dataAndGUI
          * szukaj w ciągu wartosci dla <i>index<\i> gdzie przerwano wstawianie z wykorzystaniem metody Find
          * i wypelnaniu wezlow napotkanymi wartosciami
          */
-        private TreeNodeWithMembers continueNewTreeView(TreeNodeCollection siblingNodes, string[] values, int index, string tempFlatNum)
+        private TreeNodeWithMembers continueNewTreeView(TreeNodeCollection siblingNodes, string[] values, int index, string flatNum)
         {
             this.SuspendLayout();
             TreeNodeWithMembers current = null;
@@ -214,7 +209,7 @@ namespace app_manageML.dataAndGUI
                     case NODES_DEPTH_LAST:
                         try
                         {
-                            current = new TreeNodeWithMembers(values[i], int.Parse(tempFlatNum));
+                            current = new TreeNodeWithMembers(values[i], int.Parse(flatNum));
                         }
                         catch
                         {
@@ -344,7 +339,7 @@ namespace app_manageML.dataAndGUI
             if (parentNode.Count == 1 && parentNode[0].Attributes.GetNamedItem("allowPlainExport") != null)
             {
                 typePStr = parentNode[0].Attributes.GetNamedItem("allowPlainExport").Value;
-                AppContext.InstanceACtx.AllowPlainTextSaveMeasureApp = (typePStr.Equals("1") ? true : false);
+                AppContext.InstanceACtx.AllowPlainTextSaveMeasureApp = typePStr.Equals("1");
                 AppControl.InstanceAC.allowPlainExportInMeasureApp();
             }
 
@@ -352,8 +347,7 @@ namespace app_manageML.dataAndGUI
             {
                 AppContext.InstanceACtx.AllowMaxResetCMD = parentNode[0].Attributes.GetNamedItem("allowMaxResetCMD").Value;
             }
-            DestinationEmailInfo dedNew = EmailInfoXML.parseEmailInfoElm(datafileXM, AppContext.InstanceACtx.DestinationEmailInfo);
-            AppContext.InstanceACtx.DestinationEmailInfo = dedNew;
+            AppContext.InstanceACtx.DestinationEmailInfo = EmailInfoXML.parseEmailInfoElm(datafileXM, AppContext.InstanceACtx.DestinationEmailInfo);
 
             templateNodes = datafileXM.GetElementsByTagName("address");
 
@@ -415,7 +409,7 @@ namespace app_manageML.dataAndGUI
         {
             XmlNodeList deviceNodes;
 
-            string device_id, adderRF, type;
+            string device_id, addrRF, type;
             // Only the element's own devices: a nested subject holds its devices itself.
             deviceNodes = ((XmlElement)n1).SelectNodes("device");
             string rp;
@@ -424,7 +418,7 @@ namespace app_manageML.dataAndGUI
             foreach (XmlNode n2 in deviceNodes)
             {
                 device_id = ((XmlElement)n2).GetAttribute("id");
-                adderRF = ((XmlElement)n2).GetAttribute("addrRF");
+                addrRF = ((XmlElement)n2).GetAttribute("addrRF");
                 type = ((XmlElement)n2).GetAttribute("type");
                 rp = ((XmlElement)n2).GetAttribute("readPlace");
 
@@ -441,7 +435,7 @@ namespace app_manageML.dataAndGUI
                     idOld = AppControl.InstanceAC.getAddrFromId(device_id);
                     if (!String.IsNullOrEmpty(idOld))
                     {
-                        if (String.Compare(idOld, adderRF) == 0)
+                        if (String.Compare(idOld, addrRF) == 0)
                             isAddrCoded = true;
                         else
                         {
@@ -457,12 +451,12 @@ namespace app_manageML.dataAndGUI
 
                 if (AppContext.InstanceACtx.Is_melbelio)
                 {
-                    addrMO.addDeviceMelbelio(device_id, adderRF, type, ((XmlElement)n2).GetAttribute("noteP"), rp, isAddrCoded);
+                    addrMO.addDeviceMelbelio(device_id, addrRF, type, ((XmlElement)n2).GetAttribute("noteP"), rp, isAddrCoded);
                 }
                 else
                 {
 
-                    addrMO.addDevice(device_id, adderRF, type, rp, isAddrCoded);
+                    addrMO.addDevice(device_id, addrRF, type, rp, isAddrCoded);
                 }
 
 
@@ -479,11 +473,12 @@ namespace app_manageML.dataAndGUI
         /// </summary>
         private void addrMO_EnabledChanged(Object obj, EventArgs ea)
         {
-            if (!((AddressMO)obj).Enabled && (((AddressMO)obj).Parent == null || ((AddressMO)obj).Parent.Enabled))
+            AddressMO addrMO = (AddressMO)obj;
+            if (!addrMO.Enabled && (addrMO.Parent == null || addrMO.Parent.Enabled))
             {
-                TreeNodeWithMembers tnwm = ((AddressMO)obj).Node;
-                tnwm.removeFromMembers((AddressMO)obj);
-                addAddressMO(checkAndGetNode(((AddressMO)obj).AddrParametersLB) ?? tnwm, (AddressMO)obj);
+                TreeNodeWithMembers tnwm = addrMO.Node;
+                tnwm.removeFromMembers(addrMO);
+                addAddressMO(checkAndGetNode(addrMO.AddrParametersLB) ?? tnwm, addrMO);
 
                 // The emptiest branch, up to the city, is removed from its own parent.
                 if (((TreeNodeWithMembers)tnwm.Parent.Parent.Parent.Parent.Parent).getMembers().Count == 0)
@@ -499,7 +494,7 @@ namespace app_manageML.dataAndGUI
                 else if (tnwm.getMembers().Count == 0)
                     tnwm.Remove();
 
-                ((AddressMO)obj).Enabled = true;
+                addrMO.Enabled = true;
 
             }
 
