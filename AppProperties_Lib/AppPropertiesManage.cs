@@ -20,7 +20,7 @@ namespace AppProperties_Lib
         /// <summary>typ urzadzenia -> pary {kod, opis} eksportu skroconego</summary>
         public Dictionary<string, String[][]> DeviceReducedCodesD { get; private set; }
         /// <summary>typ urzadzenia -> kod zuzycia</summary>
-        public Dictionary<string, string> ConstumptionD { get; private set; }
+        public Dictionary<string, string> ConsumptionD { get; private set; }
         /// <summary>typ urzadzenia -> kod daty odczytu</summary>
         public Dictionary<string, string> DateD { get; private set; }
 
@@ -37,13 +37,13 @@ namespace AppProperties_Lib
 
             DeviceCodesD = new Dictionary<string, string>();
             DeviceReducedCodesD = new Dictionary<string, String[][]>();
-            ConstumptionD = new Dictionary<string, string>();
+            ConsumptionD = new Dictionary<string, string>();
             DateD = new Dictionary<string, string>();
             foreach (XmlElement dev in doc.DocumentElement.SelectNodes("devices/device"))
             {
                 string type = dev.GetAttribute("type");
                 DeviceCodesD.Add(type, dev.GetAttribute("name"));
-                ConstumptionD.Add(type, dev.GetAttribute("consumption"));
+                ConsumptionD.Add(type, dev.GetAttribute("consumption"));
                 DateD.Add(type, dev.GetAttribute("date"));
                 List<String[]> codes = new List<String[]>();
                 foreach (XmlElement code in dev.SelectNodes("code"))

@@ -43,11 +43,11 @@ public class MenuTests
             string[][] values = { new[] { "smtpTb", "127.0.0.1" }, new[] { "portTb", server.Port.ToString() }, new[] { "loginTb", "jan" },
                 new[] { "passwordTb", "tajne" }, new[] { "senderTb", "jan@example.org" }, new[] { "recipientTb", "zly adres" }, new[] { "msgSubjectTb", "Odczyty" } };
             foreach (var v in values) ((TextBox)Ui.Get(edit, v[0])).Text = v[1];
-            Ui.Call(edit, "button1_Click", null, EventArgs.Empty);
+            Ui.Call(edit, "okBt_Click", null, EventArgs.Empty);
             Assert.Null(AppContext.InstanceACtx.DestinationEmailInfo.SmtpServer);
 
             ((TextBox)Ui.Get(edit, "recipientTb")).Text = "biuro@example.org";
-            Ui.Call(edit, "button1_Click", null, EventArgs.Empty);
+            Ui.Call(edit, "okBt_Click", null, EventArgs.Empty);
             Assert.Equal("127.0.0.1", AppContext.InstanceACtx.DestinationEmailInfo.SmtpServer);
             Assert.True(AppContext.InstanceACtx.DestinationEmailInfo.Filled);
 

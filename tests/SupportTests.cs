@@ -35,7 +35,7 @@ public class SupportTests
         Assert.Equal("/data/odczyty", again.Properties.getProperty("default_ml_ManageApp_dir"));
         Assert.Null(again.Properties.getProperty("other"));
         Assert.Equal(new[] { "C.1", "nr fabryczny" }, again.DeviceReducedCodesD["WM"][0]);
-        Assert.Equal("1.8.0", again.ConstumptionD["WM"]);
+        Assert.Equal("1.8.0", again.ConsumptionD["WM"]);
         Assert.Null(again.DeviceReducedCodesD["?????"]);
         Assert.False(again.DeviceCodesD.ContainsKey("?????"));
     }
@@ -44,7 +44,7 @@ public class SupportTests
     public void ConsumptionIsPerDaySameDayCountsAsOneAndMissingDataGivesNoValue()
     {
         Func<string, string, Dictionary<string, string>> values = (v, d) => { var x = new Dictionary<string, string> { { "1.8.0", v } }; if (d != null) x["0.9.2"] = d; return x; };
-        ConsumptionProcess cp = ConsumptionProcess.InstanceAC;
+        ConsumptionProcess cp = ConsumptionProcess.InstanceCP;
         Assert.Equal(6, cp.getConsumption(values("160", "11.02.24"), values("100*m3", "01.02.24"), "WM", "WM", null));
         Assert.Equal(60, cp.getConsumption(values("160", "01.02.24"), values("100", "01.02.24"), "WM", "WM", null));
         Assert.Equal(double.NaN, cp.getConsumption(values("160", null), values("100", "01.02.24"), "WM", "WM", null));

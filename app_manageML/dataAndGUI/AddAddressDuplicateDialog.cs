@@ -24,41 +24,41 @@ namespace app_manageML.dataAndGUI
         private void setPanel()
         {
 
-            int l1 = 5, l2 = 350;
-            int h1 = 5, h2 = 300;
+            int leftX1 = 5, leftX2 = 350;
+            int topY = 5, buttonWidth = 300;
             int height = 50;
-            int numHM = 50;
+            int marginHeight = 50;
             int dist = 10;
             Font f1 = new Font("", 14, FontStyle.Regular);
             // The window is 700 wide, two 300-pixel columns plus margin, and 300 tall, which fits
             // two rows of 50-pixel buttons.
-            Size = new Size(h2 + h2 + 100, 3 * (height + numHM));
+            Size = new Size(buttonWidth + buttonWidth + 100, 3 * (height + marginHeight));
             BackColor = Color.LightYellow;
 
             overwriteBT = new Button();
             overwriteBT.Text = AppContext.STRING_OVERWRITE;
-            overwriteBT.Location = new Point(l1, h1);
-            overwriteBT.Size = new Size(h2, height);
+            overwriteBT.Location = new Point(leftX1, topY);
+            overwriteBT.Size = new Size(buttonWidth, height);
             overwriteBT.BackColor = Color.IndianRed;
             overwriteBT.Click += overwriteBT_Click;
 
             overwriteAllBT = new Button();
             overwriteAllBT.Text = AppContext.STRING_OVERWRITE_ALL;
-            overwriteAllBT.Location = new Point(l1, h1 + height + dist);
-            overwriteAllBT.Size = new Size(h2, height);
+            overwriteAllBT.Location = new Point(leftX1, topY + height + dist);
+            overwriteAllBT.Size = new Size(buttonWidth, height);
             overwriteAllBT.BackColor = Color.IndianRed;
             overwriteAllBT.Click += overwriteAllBT_Click;
             skipBT = new Button();
             skipBT.Text = AppContext.STRING_SKIP;
-            skipBT.Location = new Point(l2, h1);
-            skipBT.Size = new Size(h2, height);
+            skipBT.Location = new Point(leftX2, topY);
+            skipBT.Size = new Size(buttonWidth, height);
             skipBT.BackColor = Color.IndianRed;
             skipBT.Click += skipBT_Click;
 
             skipAllBT = new Button();
             skipAllBT.Text = AppContext.STRING_SKIP_ALL;
-            skipAllBT.Location = new Point(l2, h1 + height + dist);
-            skipAllBT.Size = new Size(h2, height);
+            skipAllBT.Location = new Point(leftX2, topY + height + dist);
+            skipAllBT.Size = new Size(buttonWidth, height);
             skipAllBT.BackColor = Color.IndianRed;
             skipAllBT.Click += skipAllBT_Click;
 

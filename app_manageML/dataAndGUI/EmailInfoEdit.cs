@@ -34,7 +34,7 @@ namespace app_manageML.dataAndGUI
     private GroupBox senderInfoGB;
     private GroupBox recipientInfoGB;
     private Label subjectLb;
-    private Label bodeLb;
+    private Label bodyLb;
     private Label textChangedLb;
     private Button cancelChangesBt;
     private Label fileNameLb;
@@ -72,7 +72,7 @@ namespace app_manageML.dataAndGUI
         this.recipientInfoGB = new System.Windows.Forms.GroupBox();
         this.fileNameLb = new System.Windows.Forms.Label();
         this.msgFileNameTb = new System.Windows.Forms.TextBox();
-        this.bodeLb = new System.Windows.Forms.Label();
+        this.bodyLb = new System.Windows.Forms.Label();
         this.subjectLb = new System.Windows.Forms.Label();
         this.textChangedLb = new System.Windows.Forms.Label();
         this.cancelChangesBt = new System.Windows.Forms.Button();
@@ -88,7 +88,7 @@ namespace app_manageML.dataAndGUI
         this.okBt.TabIndex = 21;
         this.okBt.Text = storageUtils.Properties.LangTags.Save;
         this.okBt.UseVisualStyleBackColor = true;
-        this.okBt.Click += new System.EventHandler(this.button1_Click);
+        this.okBt.Click += new System.EventHandler(this.okBt_Click);
         // 
         // loginLb
         // 
@@ -252,7 +252,7 @@ namespace app_manageML.dataAndGUI
         // 
         this.recipientInfoGB.Controls.Add(this.fileNameLb);
         this.recipientInfoGB.Controls.Add(this.msgFileNameTb);
-        this.recipientInfoGB.Controls.Add(this.bodeLb);
+        this.recipientInfoGB.Controls.Add(this.bodyLb);
         this.recipientInfoGB.Controls.Add(this.subjectLb);
         this.recipientInfoGB.Controls.Add(this.msgBodyTb);
         this.recipientInfoGB.Controls.Add(this.recipientLb);
@@ -283,14 +283,14 @@ namespace app_manageML.dataAndGUI
         this.msgFileNameTb.TabIndex = 9;
         this.msgFileNameTb.Visible = false;
         // 
-        // bodeLb
+        // bodyLb
         // 
-        this.bodeLb.AutoSize = true;
-        this.bodeLb.Location = new System.Drawing.Point(7, 74);
-        this.bodeLb.Name = "bodeLb";
-        this.bodeLb.Size = new System.Drawing.Size(68, 13);
-        this.bodeLb.TabIndex = 87;
-        this.bodeLb.Text = storageUtils.Properties.LangTags.MessageBody + ": ";
+        this.bodyLb.AutoSize = true;
+        this.bodyLb.Location = new System.Drawing.Point(7, 74);
+        this.bodyLb.Name = "bodyLb";
+        this.bodyLb.Size = new System.Drawing.Size(68, 13);
+        this.bodyLb.TabIndex = 87;
+        this.bodyLb.Text = storageUtils.Properties.LangTags.MessageBody + ": ";
         // 
         // subjectLb
         // 
@@ -417,7 +417,7 @@ namespace app_manageML.dataAndGUI
       textChangedLb.Visible = false;
     }
 
-    private void button1_Click(object sender, EventArgs e)
+    private void okBt_Click(object sender, EventArgs e)
     {
       saveEmailInfo();
     }
@@ -425,12 +425,12 @@ namespace app_manageML.dataAndGUI
     private bool saveEmailInfo()
     {
         allValid = true;
-        validateString((TextBox)loginTb);
-        validateString((TextBox)passwordTb);
-        validateString((TextBox)smtpTb);
-        validateEmailAddress((TextBox)senderTb);
-        validateEmailAddress((TextBox)recipientTb);
-        validatePort((TextBox)portTb);
+        validateString(loginTb);
+        validateString(passwordTb);
+        validateString(smtpTb);
+        validateEmailAddress(senderTb);
+        validateEmailAddress(recipientTb);
+        validatePort(portTb);
 
         if (allValid)
         {

@@ -88,12 +88,12 @@ namespace app_manageML.dataAndGUI
             int locYOffset = 10;
             // Column x = 10 + column * 112. For example, the sixth column (index 5) starts at x =
             // 570.
-            int colOffsetOveral = 112;
-            // Row y = locYOffset + tabIndexIterator * 15. The labels use tabIndexIterator 0, the
+            int colOffsetOverall = 112;
+            // Row y = locYOffset + rowNum * 15. The labels use rowNum 0, the
             // text boxes use 1, so each box sits 15 px below its label.
             int rowOverallHeight = 15;
-            int rowProperNum = 0;
-            int tabIndexIterator = 0;
+            int colNum = 0;
+            int rowNum = 0;
             int tabIndex = 0;
             //big fonts are problematic in ML; it needs special adaptation of the layouts
             int inputSize = 110;
@@ -104,61 +104,61 @@ namespace app_manageML.dataAndGUI
             cityLB.Width = labelSize;
             cityLB.Height = labelHeight;
             cityLB.Text = LangTags.City;
-            cityLB.Location = new Point(locXOffset + rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            cityLB.Location = new Point(locXOffset + colNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             townLB = new Label();
             townLB.Width = labelSize;
             townLB.Height = labelHeight;
             townLB.Text = "Miejscowość";
-            townLB.Location = new Point(locXOffset + ++rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            townLB.Location = new Point(locXOffset + ++colNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             streetNameLB = new Label();
             streetNameLB.Width = labelSize;
             streetNameLB.Height = labelHeight;
             streetNameLB.Text = LangTags.Street;
-            streetNameLB.Location = new Point(locXOffset + ++rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            streetNameLB.Location = new Point(locXOffset + ++colNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             streetNumLB = new Label();
             streetNumLB.Width = labelSize;
             streetNumLB.Height = labelHeight;
             streetNumLB.Text = LangTags.HouseNum;
-            streetNumLB.Location = new Point(locXOffset + ++rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            streetNumLB.Location = new Point(locXOffset + ++colNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             stairwayLB = new Label();
             stairwayLB.Width = labelSize;
             stairwayLB.Height = labelHeight;
             stairwayLB.Text = "Nr klatki schodowej";
-            stairwayLB.Location = new Point(locXOffset + ++rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            stairwayLB.Location = new Point(locXOffset + ++colNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             flatNumLB = new Label();
             flatNumLB.Width = labelSize;
             flatNumLB.Height = labelHeight;
             flatNumLB.Text = LangTags.FlatNumC;
-            flatNumLB.Location = new Point(locXOffset + ++rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            flatNumLB.Location = new Point(locXOffset + ++colNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             floorNumLB = new Label();
             floorNumLB.Width = labelSize;
             floorNumLB.Height = labelHeight;
             floorNumLB.Text = LangTags.FloorNum;
             // Starts the second label row at column 0, y = 45. Floor gets the column below City.
-            floorNumLB.Location = new Point(locXOffset + 0 * colOffsetOveral, 45 + tabIndexIterator * rowOverallHeight);
-            rowProperNum = 0;
+            floorNumLB.Location = new Point(locXOffset + 0 * colOffsetOverall, 45 + rowNum * rowOverallHeight);
+            colNum = 0;
             locYOffset = 45;
             firstNameLB = new Label();
             firstNameLB.Width = labelSize;
             firstNameLB.Height = labelHeight;
             firstNameLB.Text = LangTags.FirstName;
-            firstNameLB.Location = new Point(locXOffset + ++rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            firstNameLB.Location = new Point(locXOffset + ++colNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             lastNameLB = new Label();
             lastNameLB.Width = labelSize;
             lastNameLB.Height = labelHeight;
             lastNameLB.Text = LangTags.LastnameC;
-            // The post-increment moves tabIndexIterator to 1 for everything below. It is why the
+            // The post-increment moves rowNum to 1 for everything below. It is why the
             // text boxes land at y = 25 and y = 60.
-            lastNameLB.Location = new Point(locXOffset + ++rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator++ * rowOverallHeight);
+            lastNameLB.Location = new Point(locXOffset + ++colNum * colOffsetOverall, locYOffset + rowNum++ * rowOverallHeight);
 
-            rowProperNum = 0;
+            colNum = 0;
             locYOffset = 10;
 
             cityTB = new TextBox();
@@ -168,60 +168,60 @@ namespace app_manageML.dataAndGUI
             cityTB.TabIndex = tabIndex++;
             cityTB.Width = inputSize;
             cityTB.Text = "";
-            cityTB.Location = new Point(locXOffset + rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            cityTB.Location = new Point(locXOffset + colNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             townTB = new TextBox();
             townTB.TabIndex = tabIndex++;
             townTB.Width = inputSize;
             townTB.Text = "";
-            townTB.Location = new Point(locXOffset + ++rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            townTB.Location = new Point(locXOffset + ++colNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             streetNameTB = new TextBox();
             streetNameTB.TabIndex = tabIndex++;
             streetNameTB.Width = inputSize;
             streetNameTB.Text = "";
-            streetNameTB.Location = new Point(locXOffset + ++rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            streetNameTB.Location = new Point(locXOffset + ++colNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             streetNumTB = new TextBox();
             streetNumTB.TabIndex = tabIndex++;
             streetNumTB.Width = inputSize;
             streetNumTB.Text = "";
-            streetNumTB.Location = new Point(locXOffset + ++rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            streetNumTB.Location = new Point(locXOffset + ++colNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             stairwayTB = new TextBox();
             stairwayTB.TabIndex = tabIndex++;
             stairwayTB.Width = inputSize;
             stairwayTB.Text = "";
-            stairwayTB.Location = new Point(locXOffset + ++rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            stairwayTB.Location = new Point(locXOffset + ++colNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             flatNumTB = new TextBox();
             flatNumTB.TabIndex = tabIndex++;
             flatNumTB.Width = inputSize;
             flatNumTB.Text = "";
-            flatNumTB.Location = new Point(locXOffset + ++rowProperNum * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            flatNumTB.Location = new Point(locXOffset + ++colNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
-            // Separate column counter for the second row, so rowProperNum still holds 5 (the flat
+            // Separate column counter for the second row, so colNum still holds 5 (the flat
             // column) for the button placement below.
-            int newRow = 0;
+            int secondRowColNum = 0;
             locYOffset = 45;
 
             floorNumTB = new TextBox();
             floorNumTB.TabIndex = tabIndex++;
             floorNumTB.Width = inputSize;
             floorNumTB.Text = "";
-            floorNumTB.Location = new Point(locXOffset + newRow * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            floorNumTB.Location = new Point(locXOffset + secondRowColNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             firstNameTB = new TextBox();
             firstNameTB.TabIndex = tabIndex++;
             firstNameTB.Width = inputSize;
             firstNameTB.Text = "";
-            firstNameTB.Location = new Point(locXOffset + ++newRow * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            firstNameTB.Location = new Point(locXOffset + ++secondRowColNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             lastNameTB = new TextBox();
             lastNameTB.TabIndex = tabIndex++;
             lastNameTB.Width = inputSize;
             lastNameTB.Text = "";
-            lastNameTB.Location = new Point(locXOffset + ++newRow * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight);
+            lastNameTB.Location = new Point(locXOffset + ++secondRowColNum * colOffsetOverall, locYOffset + rowNum * rowOverallHeight);
 
             //przycisk dodawania
             locYOffset = 25;
@@ -230,9 +230,9 @@ namespace app_manageML.dataAndGUI
             addNewBT.Text = LangTags.AddNew2;
             addNewBT.Size = new Size(150, 60);
             addNewBT.Font = bigFont;
-            // rowProperNum goes from 5 to 6, giving x = 15 + 6 * 112 = 687 and y = 25 + 1 * 15 -
+            // colNum goes from 5 to 6, giving x = 15 + 6 * 112 = 687 and y = 25 + 1 * 15 -
             // 20 = 20, to the right of the first text-box row.
-            addNewBT.Location = new Point(15 + (++rowProperNum) * colOffsetOveral, locYOffset + tabIndexIterator * rowOverallHeight - 20);
+            addNewBT.Location = new Point(15 + (++colNum) * colOffsetOverall, locYOffset + rowNum * rowOverallHeight - 20);
             addNewBT.Click += mp.addNew_Click;
             addNewBT.BackColor = SystemColors.ButtonFace;
             addNewBT.Margin = new Padding(3);
@@ -381,8 +381,7 @@ namespace app_manageML.dataAndGUI
             {
                 // Result order: city, town, street, number, stairway, flat, floor, first name,
                 // last name. Callers index by this order.
-                string[] res = new string[] { cityTB.Text, townTB.Text, streetNameTB.Text, streetNumTB.Text, stairwayTB.Text, flatNumTB.Text, floorNumTB.Text, firstNameTB.Text, lastNameTB.Text };
-                return res;
+                return new string[] { cityTB.Text, townTB.Text, streetNameTB.Text, streetNumTB.Text, stairwayTB.Text, flatNumTB.Text, floorNumTB.Text, firstNameTB.Text, lastNameTB.Text };
 
             }
             else

@@ -16,11 +16,11 @@ namespace app_manageML.measuredDataProcess
         private string strTemp;
         private string[] strATemp;
         private double doubleTemp1, doubleTemp2;
-        private TimeSpan timspanTemp;
+        private TimeSpan timespanTemp;
 
         private static ConsumptionProcess instance;
 
-        public static ConsumptionProcess InstanceAC
+        public static ConsumptionProcess InstanceCP
         {
             get
             {
@@ -31,7 +31,7 @@ namespace app_manageML.measuredDataProcess
 
         private ConsumptionProcess()
         {
-            consumptionCodesD = controlContext.AppControl.InstanceAC.AppPropertiesManage.ConstumptionD;
+            consumptionCodesD = controlContext.AppControl.InstanceAC.AppPropertiesManage.ConsumptionD;
             dateCodesD = controlContext.AppControl.InstanceAC.AppPropertiesManage.DateD;
 
 
@@ -67,9 +67,9 @@ namespace app_manageML.measuredDataProcess
 
                 dateTemp2 = DateTime.ParseExact(strTemp, "dd.MM.yy", CultureInfo.InvariantCulture);
 
-                timspanTemp = dateTemp2 - dateTemp1;
+                timespanTemp = dateTemp2 - dateTemp1;
                 // Whole days only; readings order does not matter since the sign is dropped.
-                return timspanTemp.Days < 0 ? -timspanTemp.Days : timspanTemp.Days;
+                return timespanTemp.Days < 0 ? -timespanTemp.Days : timespanTemp.Days;
             }
             catch (Exception)
             {

@@ -157,7 +157,7 @@ namespace app_manageML.measuredDataProcess
             Hashtable htDO1 = measuredData1.HtDO;
             Hashtable htAMO2 = measuredData2.HtAMO;
             Hashtable htDO2 = measuredData2.HtDO;
-            ConsumptionProcess consVal = ConsumptionProcess.InstanceAC;
+            ConsumptionProcess consVal = ConsumptionProcess.InstanceCP;
             Dictionary<String, int> addr1devIdIdxFastSearch = getDevicesAddr(htAMO1);   
             FileInfo fileInfo = showOpenFD(null);
             if (fileInfo == null) {
