@@ -97,21 +97,21 @@ namespace DataSerializeMy_Lib
             devicesDone = br.ReadInt32();
             devicesCountAll = br.ReadInt32();
 
-            int dhtCount = br.ReadInt32();
+            int deviceCount = br.ReadInt32();
 
-            for (int i = 0; i < dhtCount; i++)
+            for (int i = 0; i < deviceCount; i++)
             {
-                Dictionary<string, string> shtValues = new Dictionary<string, string>();
+                Dictionary<string, string> dicValues = new Dictionary<string, string>();
                 // The dictionary is registered before it is filled. Pairs read later still land in
                 // it. A duplicate device ID throws here, and that throw is not caught.
-                devicesHT.Add(br.ReadString(), shtValues);
-                int ic = br.ReadInt32();
-                for (int j = 0; j < ic; j++)
+                devicesHT.Add(br.ReadString(), dicValues);
+                int valueCount = br.ReadInt32();
+                for (int j = 0; j < valueCount; j++)
                 {
                     try
                     {
                         string key = br.ReadString();
-                        shtValues.Add(key, br.ReadString());
+                        dicValues.Add(key, br.ReadString());
                     }
                     catch (Exception)
                     {

@@ -100,8 +100,8 @@ namespace DataSerializeMy_Lib
 
             measureStatus = br.ReadInt32();
             measureValues = new Dictionary<string, string>();
-            int i = br.ReadInt32();
-            for (int j = 0; j < i; j++)
+            int valueCount = br.ReadInt32();
+            for (int j = 0; j < valueCount; j++)
             {
                 measureValues.Add(br.ReadString(), br.ReadString());
             }

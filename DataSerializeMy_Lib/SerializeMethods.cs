@@ -27,8 +27,7 @@ namespace DataSerializeMy_Lib
         /// </summary>
         public void serialize(BinaryWriter bw, Hashtable htDO, Hashtable htAMO, Hashtable allDevicesLocationHT)
         {
-            int num1 = htDO.Count;
-            bw.Write(num1);
+            bw.Write(htDO.Count);
 
             foreach (string deviceUniqID in htDO.Keys)
             {
@@ -36,8 +35,7 @@ namespace DataSerializeMy_Lib
                 ((DeviceMO_Data)htDO[deviceUniqID]).serializeBinaryCustom(bw);
             }
 
-            num1 = htAMO.Count;
-            bw.Write(num1);
+            bw.Write(htAMO.Count);
 
             // The address table's keys must all be boxed ints, and the location values must be
             // AddressMO_Data. Any other type throws InvalidCastException partway through, so the
@@ -48,8 +46,7 @@ namespace DataSerializeMy_Lib
                 ((AddressMO_Data)htAMO[addressID]).serializeBinaryCustom(bw);
             }
 
-            num1 = allDevicesLocationHT.Count;
-            bw.Write(num1);
+            bw.Write(allDevicesLocationHT.Count);
 
             foreach (String deviceID in allDevicesLocationHT.Keys)
             {

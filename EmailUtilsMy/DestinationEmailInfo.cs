@@ -87,8 +87,7 @@ namespace EmailUtilsMy
         {
             try
             {
-                MailAddress ma = new MailAddress(value);
-                return ma;
+                return new MailAddress(value);
             }
             catch (Exception exc)
             {

@@ -72,12 +72,12 @@ namespace EmailUtilsMy
 
                     destinationEmailInfo = new DestinationEmailInfo();
 
-                    if (!string.IsNullOrEmpty(attributeValue = xmlElement.GetAttribute(EmailInfoXML.ATTR_EMAILINFO_ENABLED)) && attributeValue.Equals(Convert.ToString((int)1)) || string.IsNullOrEmpty(attributeValue))
+                    if (!string.IsNullOrEmpty(attributeValue = xmlElement.GetAttribute(EmailInfoXML.ATTR_EMAILINFO_ENABLED)) && attributeValue.Equals(Convert.ToString(1)) || string.IsNullOrEmpty(attributeValue))
                     {
                         destinationEmailInfo.Active = true;
                     }
 
-                    if (!string.IsNullOrEmpty(attributeValue = xmlElement.GetAttribute(EmailInfoXML.ATTR_EMAILINFO_FILLED)) && attributeValue.Equals(Convert.ToString((int)1)))
+                    if (!string.IsNullOrEmpty(attributeValue = xmlElement.GetAttribute(EmailInfoXML.ATTR_EMAILINFO_FILLED)) && attributeValue.Equals(Convert.ToString(1)))
                     {
                         destinationEmailInfo.Filled = true;
                     }

@@ -40,7 +40,7 @@ namespace EmailUtilsMy
 
             mailMessage.Subject += " - test email";
 
-            return sendEmail3(mailMessage, smtpClient, 0);
+            return sendEmailWithRetries(mailMessage, smtpClient, 0);
         }
 
         public bool sendEmail(DestinationEmailInfo destinationEmailInfo, Byte[] data)
@@ -51,11 +51,10 @@ namespace EmailUtilsMy
 
             addContentToMessage(mailMessage, data);
 
-            return sendEmail3(mailMessage, smtpClient, 0);
+            return sendEmailWithRetries(mailMessage, smtpClient, 0);
         }
         
         private SmtpClient setSmtpClient(DestinationEmailInfo destinationEmailInfo) {
-            var AuthMode = SmtpAuthenticateMode.Login;
             var smtpClient = new Higuchi.Net.Smtp.SmtpClient();
             smtpClient.ServerName = destinationEmailInfo.SmtpServer;
             smtpClient.Port = destinationEmailInfo.Port;
@@ -63,7 +62,7 @@ namespace EmailUtilsMy
             smtpClient.Ssl = true;
             smtpClient.UserName = destinationEmailInfo.Login;
             smtpClient.Password = destinationEmailInfo.Password;
-            smtpClient.AuthenticateMode = AuthMode;
+            smtpClient.AuthenticateMode = SmtpAuthenticateMode.Login;
 
             return smtpClient;
         }
@@ -89,18 +88,17 @@ namespace EmailUtilsMy
             smtpMessage.Contents.Add(content);
         }
 
-        private bool sendEmail3(SmtpMessage sm, SmtpClient sc, int currentRecursionDepth)
+        private bool sendEmailWithRetries(SmtpMessage sm, SmtpClient sc, int currentRecursionDepth)
         {
             try
             {
-                var result = sc.SendMail(sm);
-                return result.SendSuccessful;
+                return sc.SendMail(sm).SendSuccessful;
             }
             catch (Exception exc)
             {
                 if (currentRecursionDepth < 3)
                 {
-                    return sendEmail3(sm, sc, currentRecursionDepth += 1);
+                    return sendEmailWithRetries(sm, sc, currentRecursionDepth += 1);
                 }
                 else
                 {
@@ -112,8 +110,7 @@ namespace EmailUtilsMy
         public static bool setSenderEmailAddress(DestinationEmailInfo destinationEmailInfo, String emailAddress)
         {
             try {
-                Higuchi.Net.Mail.MailAddress ma = new Higuchi.Net.Mail.MailAddress(emailAddress);
-                destinationEmailInfo.SenderMA = ma;
+                destinationEmailInfo.SenderMA = new Higuchi.Net.Mail.MailAddress(emailAddress);
                 return true;
             }
             catch(Exception exc)
@@ -127,8 +124,7 @@ namespace EmailUtilsMy
         {
             try
             {
-                Higuchi.Net.Mail.MailAddress ma = new Higuchi.Net.Mail.MailAddress(emailAddress);
-                destinationEmailInfo.RecipientMA = ma;
+                destinationEmailInfo.RecipientMA = new Higuchi.Net.Mail.MailAddress(emailAddress);
                 return true;
             }
             catch (Exception exc)
@@ -143,8 +139,7 @@ namespace EmailUtilsMy
         {
             try
             {
-                Higuchi.Net.Mail.MailAddress ma = new Higuchi.Net.Mail.MailAddress(emailAddress);
-                return ma;
+                return new Higuchi.Net.Mail.MailAddress(emailAddress);
             }
             catch (Exception exc)
             {
