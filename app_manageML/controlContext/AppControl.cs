@@ -164,7 +164,7 @@ namespace app_manageML.controlContext
                 allCount++;
                 try
                 {
-                    lineSplit = line.Split(';');
+                    lineSplit = line.Split(AppContext.CHAR_SEMICOLON_SEPARATOR);
                     
                     if (lineSplit.Length > 1 && !string.IsNullOrEmpty(lineSplit[0].Trim()))
                     {
@@ -173,7 +173,7 @@ namespace app_manageML.controlContext
 
                         if (importsD.ContainsKey(devIdStr))
                         {
-                            string existedStr = importsD[devIdStr].Split(';')[1];
+                            string existedStr = importsD[devIdStr].Split(AppContext.CHAR_SEMICOLON_SEPARATOR)[1];
                             if (lineSplit[1].Equals(existedStr))
                             {
                                 regainedCount++;
@@ -288,7 +288,7 @@ namespace app_manageML.controlContext
             else
             {
                 StreamReader srdr = new StreamReader(new MemoryStream(fileBytesRaw), Encoding.UTF8);
-                if (srdr.ReadLine().StartsWith("encrypted", true, System.Globalization.CultureInfo.InvariantCulture))
+                if (srdr.ReadLine().StartsWith(AppContext.STR_ENCRYPTED, true, System.Globalization.CultureInfo.InvariantCulture))
                 {
                     return srdr;
                 }
@@ -305,7 +305,7 @@ namespace app_manageML.controlContext
             {
                 byte[] fileBytes = FileUtilsLib.loadBytes(fi);
                 byte[] outArr = CryptoUtils.decryptAES_raw(fileBytes, CryptoUtils.getMD5Hash("IMPORTS_KEY_PLACEHOLDER"));
-                if (outArr == null || outArr.Length < 1 || Encoding.UTF8.GetString(outArr, 0, Math.Min(32, outArr.Length)).StartsWith("encrypted"))
+                if (outArr == null || outArr.Length < 1 || Encoding.UTF8.GetString(outArr, 0, Math.Min(32, outArr.Length)).StartsWith(AppContext.STR_ENCRYPTED))
                 {
                     outArr = CryptoUtils.decryptAES_raw(fileBytes, CryptoUtils.getMD5Hash("IMPORTS_KEY_PLACEHOLDER"));
                     return outArr;
@@ -332,7 +332,7 @@ namespace app_manageML.controlContext
             tempSW = AppContext.InstanceACtx.ImpStatActualFI.CreateText();
             tempSW.WriteLine("Nagrane zakodowane adresy (dodawanie) dla wskaźników z numerem seryjnym:");
             StringBuilder sb = new StringBuilder(importsD.Count * 8);
-            sb.Append("encrypted\r\n");
+            sb.Append(AppContext.STR_ENCRYPTED + "\r\n");
             foreach (string key in importsD.Keys)
             {
                 sb.Append(importsD[key] + "\r\n");
@@ -378,7 +378,7 @@ namespace app_manageML.controlContext
                 {
                     try
                     {
-                        lineSplit = line.Split(';');
+                        lineSplit = line.Split(AppContext.CHAR_SEMICOLON_SEPARATOR);
                         devIdStr = lineSplit[0].Trim();
                         if (!outD.ContainsKey(devIdStr) || (outD.ContainsKey(devIdStr) && outD[devIdStr].Equals(line, StringComparison.OrdinalIgnoreCase)))
                         {
@@ -452,15 +452,13 @@ namespace app_manageML.controlContext
         {
             string xmlStr = FileUtils.getStringFromXml(xmlDocument);
             byte[] encrypted = CryptoUtils.encryptAES(xmlStr, password);
-            bool retB = FileUtilsLib.storeBytes(new FileInfo(filePath), encrypted);
-            return retB;
+            return FileUtilsLib.storeBytes(new FileInfo(filePath), encrypted);
         }
 
         public bool exportMeasureListPlain(XmlDocument xmlDocument)
         {
             string xmlStr = FileUtils.getStringFromXml(xmlDocument);
-            bool retB = FileUtilsLib.storeStringNewFile(new FileInfo(filePath), xmlStr);
-            return retB;
+            return FileUtilsLib.storeStringNewFile(new FileInfo(filePath), xmlStr);
         }
 
         public bool testEncryptTest(string inputfilePath, string filePath)
@@ -478,7 +476,7 @@ namespace app_manageML.controlContext
             String returnStr;
             if (importsD.ContainsKey(idStr))
             {
-                string[] getS = importsD[idStr].Split(';');
+                string[] getS = importsD[idStr].Split(AppContext.CHAR_SEMICOLON_SEPARATOR);
                 returnStr = getS[1].Trim();
 
                 return returnStr;
@@ -555,8 +553,7 @@ namespace app_manageML.controlContext
 
         public string showPasswordBox(string intro)
         {
-            string passwordStr = Microsoft.VisualBasic.Interaction.InputBox(AppContext.STRING_PASSWORD_SET + intro, storageUtils.Properties.LangTags.PasswordSet, "", 10, 10);
-            return passwordStr;
+            return Microsoft.VisualBasic.Interaction.InputBox(AppContext.STRING_PASSWORD_SET + intro, storageUtils.Properties.LangTags.PasswordSet, "", 10, 10);
         }
 
         public void checkCodedAddr(string devId)
@@ -576,7 +573,7 @@ namespace app_manageML.controlContext
 
         private bool confirmPassword(String passwd)
         {
-            if (passwd.Trim().Length < 4 && passwd.Trim().Length > 0)
+            if (passwd.Trim().Length < AppContext.PASSWD_MIN_LENGTH && passwd.Trim().Length > 0)
             {
                 return false;
             }
@@ -643,7 +640,7 @@ namespace app_manageML.controlContext
                 }
                 else
                 {
-                    reader.BaseStream.Position = reader.BaseStream.Position = reader.BaseStream.Position - 1;
+                    reader.BaseStream.Position = reader.BaseStream.Position - 1;
 
                     serializeMethod.deserialize(reader);
                     measDatLoc.addData(serializeMethod);

@@ -289,7 +289,7 @@ namespace app_manageML.dataAndGUI
             {
                 UInt32 val = UInt32.Parse(addrStr);
 
-                if (val > 4294967294u)
+                if (val > AppContext.MAX_ADDR)
                 {
                     addressP.devAddrRF_TB_Val = AppContext.STRING_BAD_VALUE;
                     return null;
@@ -598,9 +598,7 @@ namespace app_manageML.dataAndGUI
         {
             try
             {
-                int retVal;
-                retVal = Int32.Parse(floorStr);
-                return retVal;
+                return Int32.Parse(floorStr);
             }
             catch (Exception e)
             {

@@ -93,7 +93,7 @@ namespace app_manageML.measuredDataProcess
                                         if (devMO.MeasureValues.ContainsKey(codeDescPair[0])){
                                             sbData.Append(devMO.MeasureValues[codeDescPair[0]]);                                           
                                         }
-                                        else if(devMO.MeasureStatus == 1 && String.Compare(codeDescPair[0], "C.1", true)==0){
+                                        else if(devMO.MeasureStatus == 1 && String.Compare(codeDescPair[0], controlContext.AppContext.CODE_ID_COMMON, true)==0){
                                             //store unread device ID
                                             sbData.Append(devMO.DeviceID);    
                                         } 

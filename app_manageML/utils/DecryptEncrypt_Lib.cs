@@ -68,7 +68,6 @@ namespace app_manageML.utils
     /// </summary>
     public void decryptPerform()
     {
-      FileInfo fileInfo = new FileInfo(this.fileSrc);
       fileDecryptAndSave();
     }
 
@@ -81,8 +80,8 @@ namespace app_manageML.utils
         return;
       }
       AppControl.InstanceAC.AppProperties.setProperty("default_ml_ManageApp_dir",
-          new FileInfo((fileSrc)).Directory.FullName);
-      this.openFileDialog_decrypt.InitialDirectory =  new FileInfo((fileSrc)).Directory.FullName;
+          new FileInfo(fileSrc).Directory.FullName);
+      this.openFileDialog_decrypt.InitialDirectory =  new FileInfo(fileSrc).Directory.FullName;
       saveFileString.FileName = Path.GetFileNameWithoutExtension(fileSrc);
       saveFileString.ShowDialog();
     }
@@ -275,8 +274,7 @@ namespace app_manageML.utils
 
       try
       {
-        String decryptedString = CryptoUtils.decryptAES(byteData, password);
-        return decryptedString;
+        return CryptoUtils.decryptAES(byteData, password);
       }
       catch (System.Security.Cryptography.CryptographicException)
       {
@@ -326,7 +324,7 @@ namespace app_manageML.utils
 
     private bool confirmPassword(String passwd)
     {
-      if (!String.IsNullOrEmpty(passwd) && passwd.Trim().Length < 4)
+      if (!String.IsNullOrEmpty(passwd) && passwd.Trim().Length < AppContext.PASSWD_MIN_LENGTH)
       {
         return false;
       }

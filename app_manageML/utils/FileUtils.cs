@@ -67,8 +67,7 @@ namespace app_manageML.utils
         fsr.Read(b,0, dataLength);
         fsr.Flush();
         fsr.Close();
-        String toRet = SecurityLib_AES.CryptoUtils.decryptAES(b, AppControl.InstanceAC.Password);
-        return toRet;
+        return SecurityLib_AES.CryptoUtils.decryptAES(b, AppControl.InstanceAC.Password);
 	    }
 	    catch (OutOfMemoryException oome)
 	    {
