@@ -22,7 +22,7 @@ namespace app_manageML.dataAndGUI
 {
     class AddressMO : Panel, IComparable
     {
-        private static ToolTip townTT = new ToolTip(new Container());
+        private static ToolTip addressTT = new ToolTip(new Container());
         public static readonly string STR_CITY_TT = LangTags.City + "\r\n" + LangTags.DoubleclickToEdit;
         public static readonly string STR_TOWN_TT = LangTags.TownArea + "\r\n" + LangTags.DoubleclickToEdit;
         public static readonly string STR_STREETNAME_TT = LangTags.Street + "\r\n" + LangTags.DoubleclickToEdit;
@@ -909,16 +909,16 @@ namespace app_manageML.dataAndGUI
             /// </summary>
             private void comboBox_SelectedValueChanged(Object sender, EventArgs e)
             {
-                ((ComboBox)sender).SelectedValueChanged -= new EventHandler(comboBox_SelectedValueChanged);
-                ((ComboBox)sender).KeyUp -= new KeyEventHandler(comboBox_KeyUp);
+                ComboBox comboBox = (ComboBox)sender;
+                comboBox.SelectedValueChanged -= new EventHandler(comboBox_SelectedValueChanged);
+                comboBox.KeyUp -= new KeyEventHandler(comboBox_KeyUp);
 
-                ComboBox comboBox = ((ComboBox)sender);
                 comboBox.BeginUpdate();
 
                 if (comboBox.SelectedIndex == 0)
                 {
-                    string tempStr = Interaction.InputBox("W oknie należy wprowadzić nowe miejsce odczytu liczników", "Dodawanie lokalizacji odczytów", "", 10, 10);
-                    addNewReadPlace(tempStr, true);
+                    string newReadPlace = Interaction.InputBox("W oknie należy wprowadzić nowe miejsce odczytu liczników", "Dodawanie lokalizacji odczytów", "", 10, 10);
+                    addNewReadPlace(newReadPlace, true);
                 }
                 else
                 {
@@ -926,7 +926,7 @@ namespace app_manageML.dataAndGUI
                     AppControl.InstanceAC.DataChanged = true;
                 }
 
-                this.Controls.Remove((ComboBox)sender);
+                this.Controls.Remove(comboBox);
 
                 comboBox.EndUpdate();
                 this.noteLB.Show();
@@ -971,12 +971,12 @@ namespace app_manageML.dataAndGUI
             /// null, that is when it is non-empty and not already present, ignoring case. The
             /// verbose flag is not used by the check.
             /// </summary>
-            private void addNewReadPlace(string tempStr, bool verbose)
+            private void addNewReadPlace(string newReadPlace, bool verbose)
             {
-                if (String.IsNullOrEmpty(this.checkNewReadPlace(AppContext.InstanceACtx.BindingSourceSelect, tempStr, verbose)))
+                if (String.IsNullOrEmpty(this.checkNewReadPlace(AppContext.InstanceACtx.BindingSourceSelect, newReadPlace, verbose)))
                 {
-                    AppContext.InstanceACtx.addToPlaceCollectionSelect(tempStr);
-                    this.editBT.Text = tempStr;
+                    AppContext.InstanceACtx.addToPlaceCollectionSelect(newReadPlace);
+                    this.editBT.Text = newReadPlace;
                     AppControl.InstanceAC.DataChanged = true;
                 }
             }
@@ -1051,13 +1051,12 @@ namespace app_manageML.dataAndGUI
             private void setPanel()
             {
 
-                int widtForText = 160;
+                int widthForText = 160;
                 int lbHeight = 16;
-                int leftSpace = 10, topSpace = 10, widthNextLb = widtForText + 10;
+                int leftSpace = 10, topSpace = 10, widthNextLb = widthForText + 10;
                 int rowSpace = 20;
                 int lbNr = 0;
 
-                lbNr = 0;
                 widthNextLb = 110;
                 leftSpace = 5;
                 modifyTB = new TextBoxMy();
@@ -1129,64 +1128,64 @@ namespace app_manageML.dataAndGUI
                 devTypeLB.Location = new Point(leftSpace + (lbNr++) * widthNextLb, topSpace + rowSpace);
 
                 leftSpace = 502;
-                widthNextLb = widtForText + 10;
+                widthNextLb = widthForText + 10;
                 lbNr = 0;
                 cityLB = new LabelMy();
                 cityLB.Text = city;
                 cityLB.Location = new Point(leftSpace, topSpace + 3 * rowSpace);
-                cityLB.Size = new Size(widtForText, lbHeight);
+                cityLB.Size = new Size(widthForText, lbHeight);
                 cityLB.DoubleClick += new EventHandler(label_DoubleClick);
-                townTT.SetToolTip(cityLB, STR_CITY_TT);
+                addressTT.SetToolTip(cityLB, STR_CITY_TT);
 
                 townLB = new LabelMy();
                 townLB.Text = town;
-                townLB.Location = new Point(leftSpace + widtForText, topSpace + 3 * rowSpace);
-                townLB.Size = new Size(widtForText, lbHeight);
+                townLB.Location = new Point(leftSpace + widthForText, topSpace + 3 * rowSpace);
+                townLB.Size = new Size(widthForText, lbHeight);
                 townLB.DoubleClick += new EventHandler(label_DoubleClick);
-                townTT.SetToolTip(townLB, STR_TOWN_TT);
+                addressTT.SetToolTip(townLB, STR_TOWN_TT);
 
                 streetNameLB = new LabelMy();
                 streetNameLB.Text = streetName;
                 streetNameLB.Location = new Point(leftSpace , topSpace + 2 * rowSpace);
-                streetNameLB.Size = new Size(widtForText, lbHeight);
+                streetNameLB.Size = new Size(widthForText, lbHeight);
                 streetNameLB.DoubleClick += new EventHandler(label_DoubleClick);
-                townTT.SetToolTip(streetNameLB, STR_STREETNAME_TT);
+                addressTT.SetToolTip(streetNameLB, STR_STREETNAME_TT);
 
                 streetNumLB = new LabelMy();
                 streetNumLB.Text = streetNum;
-                streetNumLB.Size = new Size(widtForText, lbHeight);
-                streetNumLB.Location = new Point(leftSpace + widtForText, topSpace + 2 * rowSpace);
+                streetNumLB.Size = new Size(widthForText, lbHeight);
+                streetNumLB.Location = new Point(leftSpace + widthForText, topSpace + 2 * rowSpace);
                 streetNumLB.DoubleClick += new EventHandler(label_DoubleClick);
-                townTT.SetToolTip(streetNumLB, STR_STREETNUM_TT);
+                addressTT.SetToolTip(streetNumLB, STR_STREETNUM_TT);
 
 
                 flatNumLB = new LabelMy();
                 flatNumLB.Text = flatNum;
                 flatNumLB.Location = new Point(leftSpace, topSpace + rowSpace);
-                flatNumLB.Size = new Size(widtForText-70, lbHeight);
+                flatNumLB.Size = new Size(widthForText-70, lbHeight);
                 flatNumLB.DoubleClick += new EventHandler(label_DoubleClick);
-                townTT.SetToolTip(flatNumLB, STR_FLATNUM_TT);
+                addressTT.SetToolTip(flatNumLB, STR_FLATNUM_TT);
 
                 floorNumLB = new LabelMy();
                 floorNumLB.Text = floorNum;
-                floorNumLB.Location = new Point(leftSpace + widtForText, topSpace + rowSpace);
-                floorNumLB.Size = new Size(widtForText-70, lbHeight);
+                floorNumLB.Location = new Point(leftSpace + widthForText, topSpace + rowSpace);
+                floorNumLB.Size = new Size(widthForText-70, lbHeight);
                 floorNumLB.DoubleClick += new EventHandler(label_DoubleClick);
-                townTT.SetToolTip(floorNumLB, STR_FLOOR_TT);
+                addressTT.SetToolTip(floorNumLB, STR_FLOOR_TT);
 
                 firstNameLB = new LabelMy();
                 firstNameLB.Text = firstName;
                 firstNameLB.Location = new Point(leftSpace, topSpace);
-                firstNameLB.Size = new Size(widtForText, lbHeight);
+                firstNameLB.Size = new Size(widthForText, lbHeight);
                 firstNameLB.DoubleClick += new EventHandler(label_DoubleClick);
-                townTT.SetToolTip(firstNameLB, STR_FIRSTNAME_TT);
+                addressTT.SetToolTip(firstNameLB, STR_FIRSTNAME_TT);
 
                 lastNameLB = new LabelMy();
                 lastNameLB.Text = lastName;
-                lastNameLB.Location = new Point(leftSpace+ widtForText, topSpace);
-                lastNameLB.Size = new Size(widtForText, lbHeight);
+                lastNameLB.Location = new Point(leftSpace+ widthForText, topSpace);
+                lastNameLB.Size = new Size(widthForText, lbHeight);
                 lastNameLB.DoubleClick += new EventHandler(label_DoubleClick);
-                townTT.SetToolTip(lastNameLB, STR_LASTNAME_TT);
+                addressTT.SetToolTip(lastNameLB, STR_LASTNAME_TT);
 
                 this.Controls.Add(cityLB);
                 this.Controls.Add(townLB);
@@ -1261,7 +1260,7 @@ namespace app_manageML.dataAndGUI
                         this.Controls.Remove(modifyTB);
 
                     AppControl.InstanceAC.DataChanged = true;
-                    modifyTB.Text = (((Label)obj).Text);
+                    modifyTB.Text = ((Label)obj).Text;
                     modifyTB.Location = ((Label)obj).Location;
                     modifyTB.Source = obj;
                     this.Controls.Add(modifyTB);
@@ -1292,7 +1291,7 @@ namespace app_manageML.dataAndGUI
                     Label sourceLB = (Label)modifyTB.Source;
                     string oldText = sourceLB.Text;
                     TreeNodeWithMembers oldNode = addrMO.Node;
-                    (sourceLB).Text = modifyTB.Text;
+                    sourceLB.Text = modifyTB.Text;
                     setString(sourceLB, modifyTB.Text);
                     this.Controls.Remove(modifyTB);
                     modifyTB.Source = null;
