@@ -46,12 +46,12 @@ namespace app_manageML.dataAndGUI
         ((AddressMO)value).Node = this;
     }
 
-    private void addrMO_ParentChanged(object obj,EventArgs ea)
+    private void addrMO_EnabledChanged(object obj,EventArgs ea)
     {
         if (!((AddressMO)obj).Enabled)
         {
             members.Remove((AddressMO)obj);
-            ((AddressMO)obj).EnabledChanged -= new System.EventHandler(addrMO_ParentChanged);
+            ((AddressMO)obj).EnabledChanged -= new System.EventHandler(addrMO_EnabledChanged);
         }
     }
 

@@ -27,7 +27,7 @@ namespace app_manageML.measuredDataProcess
             }
             Hashtable htAMO = measuredData.HtAMO;
             Hashtable htDO = measuredData.HtDO;
-            FileInfo fileInfo= showOpenFD(fileName);
+            FileInfo fileInfo= showSaveFD(fileName);
             if (fileInfo == null) {
                 MessageBox.Show(LangTags.NoFileForDataExportChosen);
                 return null;
@@ -159,7 +159,7 @@ namespace app_manageML.measuredDataProcess
             Hashtable htDO2 = measuredData2.HtDO;
             ConsumptionProcess consVal = ConsumptionProcess.InstanceCP;
             Dictionary<String, int> addr1devIdIdxFastSearch = getDevicesAddr(htAMO1);   
-            FileInfo fileInfo = showOpenFD(null);
+            FileInfo fileInfo = showSaveFD(null);
             if (fileInfo == null) {
                 MessageBox.Show(LangTags.NoFileForDataExportChosen);
                 return false;
@@ -274,7 +274,7 @@ namespace app_manageML.measuredDataProcess
             }
         }
 
-        private static FileInfo showOpenFD(String fileName) {
+        private static FileInfo showSaveFD(String fileName) {
           FileInfo fileInfo = null;
           using (SaveFileDialog saveFileDialog = new SaveFileDialog() ) {
           while (fileInfo == null) {
@@ -358,13 +358,13 @@ namespace app_manageML.measuredDataProcess
                 new Dictionary<String, Dictionary<String, int>>();
             Dictionary<String, int> codeDesc;
             foreach (string typeKey in dict.Keys) {
-                var pair = dict[typeKey];
-                if (pair != null)
+                var codeDescPairs = dict[typeKey];
+                if (codeDescPairs != null)
                 {
                     codeDesc=new Dictionary<string,int>();
                     typeDesc.Add(typeKey,codeDesc);
-                    foreach (String[] tuples in pair) {
-                        codeDesc.Add(tuples[0], tuples[0].Length+tuples[1].Length+2);
+                    foreach (String[] codeDescPair in codeDescPairs) {
+                        codeDesc.Add(codeDescPair[0], codeDescPair[0].Length+codeDescPair[1].Length+2);
                     }
                 }
             }

@@ -130,6 +130,6 @@ namespace app_manageML.utils
       }
       return null;
     }
-    public static string FileDestination { get => fileName; set => fileName = value; }
+    public static string FileDestination { get => fileNameDest; set => fileNameDest = value; }
   }
 }
