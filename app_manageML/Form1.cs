@@ -679,7 +679,7 @@ namespace app_manageML {
 
             String sf = "Telrenor" + Environment.NewLine
                 + Environment.NewLine + properties.LangTags.Version
-                + ":" + version.ToString() + Environment.NewLine;
+                + ":" + version + Environment.NewLine;
 
             System.Windows.Forms.MessageBox.Show(sf);
         }

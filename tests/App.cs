@@ -30,7 +30,7 @@ class App
         Form = new Form1();
         Panel = (MainPanel)Ui.Get(Form, "mp");
         Tree = (TreeViewStore)Ui.Get(Panel, "leftTV");
-        AppControl.InstanceAC.clearDeviIdAddrHT();
+        AppControl.InstanceAC.clearDevIdAddrHT();
         AppControl.InstanceAC.DataChanged = false;
         AppControl.InstanceAC.FileSaveInfo.unset();
         AppContext.InstanceACtx.DestinationEmailInfo = new EmailUtilsMy.DestinationEmailInfo();

@@ -57,7 +57,7 @@ public class JobTests
 
             // a flat at the address element itself keeps its own devices, its subjects theirs
             app.Tree.Nodes.Clear();
-            AppControl.InstanceAC.clearDeviIdAddrHT();
+            AppControl.InstanceAC.clearDevIdAddrHT();
             app.Tree.loadXmlData("<measure_list><measures city=\"Opole\"><address town=\"Opole\" street=\"Polna\" no=\"2\" stairway=\"0\" flat_no=\"1\" floor_no=\"0\" last_name=\"Kot\">"
                 + "<device id=\"00006101\" addrRF=\"1\" type=\"WM\" isAddrCoded=\"False\" /><subject flat_no=\"2\" floor_no=\"0\" last_name=\"Mak\">"
                 + "<device id=\"00006102\" addrRF=\"2\" type=\"WM\" isAddrCoded=\"False\" /></subject></address></measures></measure_list>");

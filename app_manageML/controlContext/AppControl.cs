@@ -57,7 +57,7 @@ namespace app_manageML.controlContext
 
         DialogResult tempDR;
 
-        Hashtable deviIdAddrHT;
+        Hashtable devIdAddrHT;
 
         AppContext.FileSaveInfo fileSaveInfo;
 
@@ -76,7 +76,7 @@ namespace app_manageML.controlContext
 
         private AppControl()
         {
-            deviIdAddrHT = new Hashtable();
+            devIdAddrHT = new Hashtable();
             fileSaveInfo = new AppContext.FileSaveInfo();
             fileSaveInfo.init();
             setCurrentWorkingDirectory();
@@ -792,16 +792,16 @@ namespace app_manageML.controlContext
 
         public bool DataChanged { get; set; }
 
-        public void clearDeviIdAddrHT()
+        public void clearDevIdAddrHT()
         {
-            deviIdAddrHT.Clear();
+            devIdAddrHT.Clear();
         }
 
         public bool addAndCheckDevIDuplicity(String devId, AddressMO addrMO)
         {
-            if (deviIdAddrHT.ContainsKey(devId))
+            if (devIdAddrHT.ContainsKey(devId))
             {
-                AddressMO addrMO_act = (AddressMO)deviIdAddrHT[devId];
+                AddressMO addrMO_act = (AddressMO)devIdAddrHT[devId];
                 MessageBox.Show(storageUtils.Properties.LangTags.IndicatorWithFactoryNumAlreadyPresentOnAddress + ": \r\n" + storageUtils.Properties.LangTags.City + ":    " + addrMO_act.City + "\r\n"
                     + storageUtils.Properties.LangTags.Municipality + ":     " + addrMO_act.Town + "\r\n" + storageUtils.Properties.LangTags.Street + ":    " + addrMO_act.StreetName + "\r\n" + storageUtils.Properties.LangTags.HouseNum + ":     "
                     + addrMO_act.StreetNum + "\r\n" + storageUtils.Properties.LangTags.FlatNumS + ":     " + addrMO_act.FlatNum + "\r\n" + storageUtils.Properties.LangTags.LastName + ": " + addrMO_act.LastName + "\r\n\r\n" + storageUtils.Properties.LangTags.ToAddIndicatorRemoveIndicatorFromSpecifiedAddressFirst);
@@ -809,7 +809,7 @@ namespace app_manageML.controlContext
             }
             else
             {
-                deviIdAddrHT.Add(devId, addrMO);
+                devIdAddrHT.Add(devId, addrMO);
                 return true;
             }
             
@@ -850,7 +850,7 @@ namespace app_manageML.controlContext
         public string getDevUnCodedAddr()
         {
             StringBuilder sb = new StringBuilder();
-            foreach (string devId in deviIdAddrHT.Keys )
+            foreach (string devId in devIdAddrHT.Keys )
             {
                 if (string.IsNullOrEmpty(AppControl.InstanceAC.getAddrFromId(devId)))
                 {
@@ -862,9 +862,9 @@ namespace app_manageML.controlContext
 
         public void removeFromDevIdHT(string devId)
         {
-            if (deviIdAddrHT.ContainsKey(devId))
+            if (devIdAddrHT.ContainsKey(devId))
             {
-                deviIdAddrHT.Remove(devId);
+                devIdAddrHT.Remove(devId);
             }
 
            

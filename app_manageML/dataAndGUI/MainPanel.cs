@@ -574,7 +574,7 @@ namespace app_manageML.dataAndGUI
 			{
 				AppControl.InstanceAC.DataChanged = false;
 				AppContext.InstanceACtx.AllowMaxResetCMD = null;
-				AppControl.InstanceAC.clearDeviIdAddrHT();
+				AppControl.InstanceAC.clearDevIdAddrHT();
 				rightP.Controls.Clear();
 				iap.clearAllTFs();
 				leftTV.Nodes.Clear();
